@@ -1,0 +1,124 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using WebCompanionInstaller.Exception;
+using WebCompanionInstaller.Utils;
+
+namespace WebCompanionInstaller.AppCore
+{
+    /// <summary>
+    /// Downloads the notification blacklist and writes it as one comma-separated line to
+    /// notification_bllist.txt. Any failure is reported, not thrown, so installation continues.
+    /// </summary>
+    class CreateNotificationBlacklistFileStep : IInstallationStep
+    {
+        private bool IsInstall { get; set; }
+
+        internal static string Company { get { return "Melraria"; } }
+        internal static string Product { get { return "Web Companion"; } }
+
+        private string _wppath = string.Empty;
+
+        protected string NotificationBlacklistedDataUrl 
+        {
+            get
+            {
+                return CommunicationUtils.ASDataCollector.NotificationBlackList;
+            }
+        }
+
+        public CreateNotificationBlacklistFileStep(bool isInstall)
+        {
+            IsInstall = isInstall;
+        }
+
+        #region IInstallationStep implementation
+        public string StepName
+        {
+            get { return "PrepareNotificationBlacklist"; }
+        }
+
+        public void Init()
+        {
+            CommunicationUtils.SendFlowReport(StepName, "Creating Notification blacklist data ...");
+        }
+
+        public void Perform()
+        {
+            try
+            {
+                string feedUrl = string.Empty;
+                // Falls back to the fixed feed URL when the collector supplies none.
+                if (String.IsNullOrEmpty(NotificationBlacklistedDataUrl))
+                {
+                    feedUrl = "https://cdn.vendor.example/urlnotificationlist.json";
+                }
+                else
+                {
+                    feedUrl = NotificationBlacklistedDataUrl;
+                }
+                var apiResponse = RestUtils.SendGetRequest(feedUrl);
+
+                // The feed must be a JSON array of strings. A response of "null" yields a null
+                // list, and the loop then throws into the catch.
+                List<string> notification_bllist = JsonConvert.DeserializeObject<List<string>>(apiResponse);
+                var notification_bllist_Txt = string.Empty;
+                foreach (var data in notification_bllist)
+                {
+                    // detect last item to remove trailing comma
+                    var last = notification_bllist.Last();
+                    // The comparison is by value, so a value that repeats the last entry also gets
+                    // no trailing comma. With ["a","b","a"] the result is "ab,a".
+                    if (data.Equals(last))
+                    {
+                        // Embedded quotes are stripped and whitespace trimmed from each entry.
+                        notification_bllist_Txt += data.Replace("\"", string.Empty).Trim();
+                    }
+                    else
+                    {
+                        notification_bllist_Txt += data.Replace("\"", string.Empty).Trim() + ",";
+                    }
+                }
+                    // Install writes into the AppData folder, creating it open to everyone if
+                    // missing. Otherwise the file is written only where the registered wppath
+                    // already exists.
+                    if (IsInstall)
+                    {
+                        var portableBrowserDefaultPath = string.Empty;
+
+                    portableBrowserDefaultPath = InstallUtils.GetAppDataWCFolder();
+                    if (!Directory.Exists(portableBrowserDefaultPath))
+                    {
+                        Directory.CreateDirectory(portableBrowserDefaultPath);
+                        InstallUtils.SetAllowEveryone(portableBrowserDefaultPath);
+                    }
+                    File.WriteAllText(Path.Combine(portableBrowserDefaultPath, "notification_bllist.txt"), notification_bllist_Txt);
+                    }
+                    else
+                    {
+                        var key_name = string.Format("SOFTWARE\\{0}\\{1}", Company, Product);
+                        _wppath = InstallUtils.GetWPPathFromRegistry(key_name);
+                        // A missing or empty wppath means nothing is written, and no error is
+                        // reported.
+                        if (!string.IsNullOrEmpty(_wppath) && Directory.Exists(_wppath))
+                        {
+                        File.WriteAllText(Path.Combine(_wppath, "notification_bllist.txt"), notification_bllist_Txt);
+                        }
+                    }
+            }
+            catch (System.Exception ex)
+            {
+                CommunicationUtils.SendFlowReport(StepName, "CreateNotificationBlacklistException failed CreateNotificationBlacklistFileStep Exception: " + ex, true, "ErrorInstall");
+            }
+        }
+
+        public void Report()
+        {
+            CommunicationUtils.SendFlowReport(StepName, "Notification Blacklist data created", true);
+        }
+
+        #endregion
+    }
+}

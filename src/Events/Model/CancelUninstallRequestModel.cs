@@ -1,0 +1,23 @@
+using System;
+using Newtonsoft.Json;
+
+namespace WebCompanionInstaller.Events.Model
+{
+    /// <summary>
+    /// Cancel report for an uninstall; carries restore flags instead of search and homepage choice
+    /// strings.
+    /// </summary>
+    public class CancelUninstallRequestModel
+    {
+        public string MachineId { get; set; }
+        public string InstallId { get; set; }
+        public string Version { get; set; }
+        public bool IsSearchRestore { get; set; }
+        public bool IsHomepageRestore { get; set; }
+        public string Step { get; set; }
+        public string IP { get; set; }
+        public long CreateDate { get; set; }
+        public string PartnerId { get; set; }
+        public string ProductVersion { get; set; }
+    }
+}

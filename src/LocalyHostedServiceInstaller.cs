@@ -1,0 +1,28 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+
+namespace WebCompanionInstaller
+{
+    /// <summary>
+    /// One shared instance; calls may arrive on several threads at once.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    class LocalyHostedServiceInstaller : ILocalyHostedServiceInstaller
+    {
+        public void GetDropDownValues(string homepage, string search)
+        {
+            string homepageStr = homepage;
+            string searchStr = search;
+
+            ServiceController.ReportUserSelection(homepageStr, searchStr);
+        }
+
+        public void ChangeScreen()
+        {
+            // Cancel reporting is an instance call, so each click gets a new controller.
+            ServiceController sc = new ServiceController();
+            sc.ReportCancelClick(EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,291 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using WebCompanionInstaller.AppCore;
+using WebCompanionInstaller.UI.Animation;
+using WebCompanionInstaller.Utils;
+
+namespace WebCompanionInstaller.UI
+{
+    /// <summary>
+    /// Interaction logic for InstallationProgressView.xaml
+    /// </summary>
+    public partial class InstallationProgressView : UserControl
+    {
+        private string HomepageOption;
+        private string SearchOption;
+        private InstallerProgressViewModel viewModel;
+
+        private int _OperationResult;
+
+        private BackgroundWorker worker;
+
+        private int _TotalSteps;
+        private int _CurrentStep;
+
+        /// <summary>
+        /// Indexed by the integer value of CommunicationUtils.CurrentScenario, so the order of
+        /// entries must follow that enum. A null entry means that scenario has no cancel report and
+        /// the lookup skips it.
+        /// </summary>
+        private static IInstallationStep[] _cancelReport = new IInstallationStep[]
+        {
+            new ReportInstallationResultStep(ReportInstallationResultStep.InstallState.Cancel),
+            new ReportInstallationResultStep(ReportInstallationResultStep.InstallState.Cancel),
+            null,
+            new ReportUnInstallationResultStep(ReportUnInstallationResultStep.UnInstallState.Cancel),
+        };
+
+        internal static IInstallationStep[] CancelReport
+        {
+            get { return InstallationProgressView._cancelReport; }
+        }
+
+        public InstallerProgressViewModel ViewModel
+        {
+            get { return viewModel; }
+            set
+            {
+                viewModel = value;
+                DataContext = value;
+            }
+        }
+
+        /// <summary>
+        /// The options arrive as strings and are parsed with int.Parse on the worker thread, so a
+        /// non-numeric value throws inside DoWork rather than here.
+        /// </summary>
+        public InstallationProgressView(string hpoption, string seoption)
+        {
+            // Set our parameter members
+            HomepageOption = hpoption;
+            SearchOption = seoption;
+
+            // Initialize our UI
+            InitializeComponent();
+
+            this.ViewModel = new InstallerProgressViewModel();
+
+            this.Loaded += InstallationProgressView_Loaded;
+        }
+
+        /// <summary>
+        /// Only this constructor wires the header's close and minimize events; the two-argument one
+        /// leaves them unsubscribed.
+        /// </summary>
+        public InstallationProgressView()
+        {
+            InitializeComponent();
+            Loaded += InstallationProgressView_Loaded;
+            SubscibeToSubViewEvents();
+        }
+
+        private void SubscibeToSubViewEvents()
+        {
+            DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;
+            DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
+        }   
+
+        private void DialogHeader_CloseButtonClicked(object sender, EventArgs e)
+        {
+            ConfirmationGrid.Visibility = Visibility.Visible;
+            ConfirmationHeader.Visibility = Visibility.Visible; 
+        }
+
+        private void DialogHeader_MinimizeButtonClicked(object sender, EventArgs e)
+        {
+            var win = Window.GetWindow(this);
+            win.WindowState = WindowState.Minimized;
+        }
+
+        /// <summary>
+        /// Sends the scenario's cancel report before requesting cancellation. SafeCall wraps the
+        /// call so a failing report still lets the view switch to the cancel page.
+        /// </summary>
+        private void YesButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            // Run the appropriate "else" action
+            IInstallationStep nextActionStep = _cancelReport[(int)CommunicationUtils.CurrentScenario];
+            if (nextActionStep != null)
+            {
+                InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(nextActionStep.Perform));
+            }
+
+            // CancelAsync only raises CancellationPending; the controller sees it through the
+            // callback passed in DoWork, so the install stops at its next check, not at once.
+            worker.CancelAsync();
+            SetPage(InstallerViews.InstallationCancelView);
+        }
+
+        private void NoButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            ConfirmationGrid.Visibility = Visibility.Hidden;
+            ConfirmationHeader.Visibility = Visibility.Hidden; 
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            ConfirmationGrid.Visibility = Visibility.Visible;
+            ConfirmationHeader.Visibility = Visibility.Visible;  
+        }
+
+      
+
+        /// <summary>
+        /// Each Loaded event builds a new worker and adds another ReportProgress handler, so
+        /// reloading this view would start a second install.
+        /// </summary>
+        private void InstallationProgressView_Loaded(object sender, RoutedEventArgs e)
+        {
+            CancelButton.Content = CancelButton.Content.ToString().ToUpper();
+
+
+            this.worker = new BackgroundWorker();
+
+            worker.WorkerSupportsCancellation = true;
+
+            CommunicationUtils.ReportProgress += new CommunicationUtils.ProgressHandler(CommunicationUtils_ReportProgress);
+
+            worker.WorkerReportsProgress = true;
+            worker.DoWork += new DoWorkEventHandler(bw_DoWork);
+            worker.ProgressChanged += new ProgressChangedEventHandler(this.progressReport);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+            worker.RunWorkerAsync();
+        }
+
+        private void bw_DoWork(object sender, DoWorkEventArgs e)
+        {
+
+            // Parse the command-line arguments
+            CmdLineArgs args = new CmdLineArgs(Environment.GetCommandLineArgs());
+
+            // The same arguments pick the controller for both install and cleanup, so the install
+            // and any uninstall always go through the same path.
+            if (args.CheckArg("nonadmin"))
+            {
+                // Run the non-admin controller (or instance) of the installation
+                this._OperationResult = NonAdminController.RunInstallation(delegate
+                {
+                    // Setting e.Cancel here makes RunWorkerCompleted report Cancelled, which sends
+                    // the user to the cancel page instead of the error page.
+                    e.Cancel = this.worker.CancellationPending;
+                    return e.Cancel;
+                }, new UserSelection { Homepage = int.Parse(HomepageOption), Search = int.Parse(SearchOption) }, Environment.GetCommandLineArgs());
+            }
+            else
+            {
+                // Run the (admin) controller of the installation
+                this._OperationResult = Controller.RunInstallation(delegate
+                {
+                    e.Cancel = this.worker.CancellationPending;
+                    return e.Cancel;
+                }, new UserSelection { Homepage = int.Parse(HomepageOption), Search = int.Parse(SearchOption) }, Environment.GetCommandLineArgs());
+            }
+
+            // A result of 1 is handled as a cancelled run: it rolls back unless "noclean" is
+            // given, sends the cancel report and marks the worker cancelled.
+            if (_OperationResult == 1)
+            {
+                // Read before the uninstall runs, so the cancel report matches the scenario of the
+                // install and not of the cleanup.
+                int currentScenario = (int)CommunicationUtils.CurrentScenario;
+
+                // Do un-install steps
+                if (!args.CheckArg("noclean"))
+                {
+                    if (args.CheckArg("nonadmin"))
+                    {
+                        NonAdminController.RunUninstall(delegate
+                        {
+                            // The cleanup is never cancellable, and DoNotReport keeps it from
+                            // sending its own report alongside the cancel report.
+                            return false;
+                        }, new UserSelection { Homepage = int.Parse(HomepageOption), Search = int.Parse(SearchOption), DoNotReport = true }, Environment.GetCommandLineArgs());
+                    }
+                    else
+                    {
+                        Controller.RunUninstall(delegate
+                        {
+                            return false;
+                        }, new UserSelection { Homepage = int.Parse(HomepageOption), Search = int.Parse(SearchOption), DoNotReport = true }, Environment.GetCommandLineArgs());
+                    }
+                }
+
+                IInstallationStep nextActionStep = _cancelReport[currentScenario];
+                if (nextActionStep != null)
+                {
+                    InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(nextActionStep.Perform));
+                }
+
+                e.Cancel = true;
+            }
+        }
+
+        public void SetPage(UserControl page)
+        {
+            this.Content = page;
+        }
+
+        /// <summary>
+        /// Runs on the worker thread; a positive totalSteps starts a new phase and resets the
+        /// counter, while zero or negative values advance the current phase.
+        /// </summary>
+        private void CommunicationUtils_ReportProgress(int totalSteps, string msg)
+        {
+            if (totalSteps > 0)
+            {
+                _TotalSteps = totalSteps;
+                _CurrentStep = 0;
+            }
+
+            // The integer division happens first, so with 7 steps each one adds 100/7 = 14 and the
+            // bar ends at 84, not 100. If no positive totalSteps has arrived yet, _TotalSteps is 0
+            // and this throws.
+            worker.ReportProgress(100 / _TotalSteps * _CurrentStep++, msg);
+        }
+
+        private void progressReport(object sender, ProgressChangedEventArgs e)
+        {
+            this.ProgressBar1.Value = (double)e.ProgressPercentage;
+            this.ViewModel.ProgressMessage = string.Format("{0}", (string)e.UserState);
+        }
+
+        /// <summary>
+        /// Cancelled is checked before the result, so a cancelled run never shows the error page
+        /// even when _OperationResult is non-zero.
+        /// </summary>
+        private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Cancelled)
+            {
+                SetPage(InstallerViews.InstallationCancelView);
+            }
+            else
+            {
+                if (_OperationResult != 0)
+                {
+                    SetPage(InstallerViews.CustomInstallErrorView);
+                }
+                else
+                {
+                    SetPage(InstallerViews.InstallationSuccessView);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens a fresh main window and makes it the application's main window, which closes the
+        /// current window along with this view.
+        /// </summary>
+        private void BackButton_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow mainWnd = new MainWindow();
+            mainWnd.Show();
+
+            System.Windows.Application.Current.MainWindow.Close();
+            System.Windows.Application.Current.MainWindow = mainWnd;
+        }
+    }
+}

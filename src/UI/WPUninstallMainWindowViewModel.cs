@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using System.Diagnostics;
+using WebCompanionInstaller.Utils;
+using System.Web.Script.Serialization;
+
+namespace WebCompanionInstaller.UI
+{
+    public class WPUninstallMainWindowViewModel : INotifyPropertyChanged
+    {
+        private string partnerID = string.Empty;
+        private string campaignID = string.Empty;
+        private string versionType = string.Empty;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private string uninstallmessage;
+        private bool hpbox;
+        private bool sebox;
+
+        public string UninstallMessage
+        {
+            get { return uninstallmessage; }
+            set
+            {
+                uninstallmessage = value;
+                NotifyPropertyChanged("UninstallMessage");
+            }
+        }
+
+        public bool HpBox
+        {
+            get { return hpbox; }
+            set
+            {
+                hpbox = value;
+                NotifyPropertyChanged("HpBox");
+
+            }
+        }
+
+        public bool SeBox
+        {
+            get { return sebox; }
+            set
+            {
+                sebox = value;
+                NotifyPropertyChanged("SeBox");
+            }
+        }
+
+        /// <summary>
+        /// These three setters raise no change notification, so bound views will not refresh when
+        /// they change.
+        /// </summary>
+        public string PartnerID { get { return partnerID; } set { partnerID = value; } }
+        public string CampaignID { get { return campaignID; } set { campaignID = value; } }
+        public string VersionType { get { return versionType; } set { versionType = value; } }
+
+        /// <summary>
+        /// Each reader catches its own errors, so any failure leaves that part at its default:
+        /// false boxes and empty strings.
+        /// </summary>
+        public WPUninstallMainWindowViewModel()
+        {
+            this.ReadRevertOptions();
+            this.ReadUninstallPageInfo();
+            this.ReadWebCompanionVersion();
+        }
+
+        private void ReadRevertOptions()
+        {
+            try
+            {
+                string RegistryKeyPath = string.Format(@"SOFTWARE\Melraria\Web Companion");
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(RegistryKeyPath))
+                {
+                    if (registryKey != null)
+                    {
+                        object value = registryKey.GetValue("RevertHP");
+                        if (value != null)
+                        {
+                            // This writes the field, not the property, so no PropertyChanged is
+                            // raised. The cast needs a DWORD value; any other type throws into the
+                            // catch and also skips reading RevertSE. Any nonzero value means true.
+                            this.hpbox = Convert.ToBoolean((int)value);
+                        }
+                        object value1 = registryKey.GetValue("RevertSE");
+                        if (value1 != null)
+                        {
+                            this.sebox = Convert.ToBoolean((int)value1);
+                        }
+                    }
+                }
+            }
+            catch (Exception e1)
+            {
+                Trace.WriteLine("Error while reading settings from registry " + e1.Message);
+            }
+        }
+
+        private void ReadUninstallPageInfo()
+        {
+            try
+            {
+                //Read campaign and partner values from partner.txt, to sow specific uninstall.
+                string OptionsFolder = InstallUtils.GetOptionsFolder();
+                string tempFile = Path.Combine(OptionsFolder, "Partner.txt");
+                if (File.Exists(tempFile))
+                {
+                    string jsonString = System.IO.File.ReadAllText(tempFile);
+
+                    // Partner.txt must hold a flat JSON object with string values, for example
+                    // {"partner":"p1","campaign":"c1"}.
+                    var serializer = new JavaScriptSerializer();
+                    var items = serializer.Deserialize<Dictionary<string, string>>(jsonString);
+
+                    // A missing key or a null value throws here. If "partner" is missing, campaign
+                    // is left unread. If only "campaign" is missing, partnerID is kept and
+                    // campaignID stays empty.
+                    partnerID = items["partner"].ToString();
+                    campaignID = items["campaign"].ToString();
+                    
+                }
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("Error while reading partner info from partner.txt " + e.Message);
+            }
+        }
+
+        #region notify
+
+        /// <summary>
+        /// Does nothing when no handler is attached.
+        /// </summary>
+        protected void NotifyPropertyChanged(String property)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(property));
+            }
+        }
+
+        #endregion notify
+
+        private void ReadWebCompanionVersion()
+        {
+            try
+            {
+                string optionsFolder = InstallUtils.GetOptionsFolder();
+                string tempFile = Path.Combine(optionsFolder, "uninstallInfo.txt");
+                if (File.Exists(tempFile))
+                {
+                    string jsonstring = System.IO.File.ReadAllText(tempFile);
+
+                    var serializer = new JavaScriptSerializer();
+                    var items = serializer.Deserialize<Dictionary<string, string>>(jsonstring);
+
+                    // A missing "version" key or a null value throws, and versionType stays empty.
+                    versionType = items["version"].ToString();
+                }
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("Error while reading version info from uninstallInfo.txt " + e.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.Web.Script.Serialization;
+using Newtonsoft.Json;
+
+namespace WebCompanionInstaller.Utils
+{
+    public class GeoIPService
+    {
+        /// <summary>
+        /// Never returns null. An empty reply, or JSON that parses to null, gives a model whose
+        /// fields are null.
+        /// </summary>
+        private static GeoServiceModel GetGeo()
+        {  
+            var geo = new GeoServiceModel();
+            var response = RestUtils.SendGetRequest("http://geo.example/", null);         
+            if (response != null)
+            {
+                var temp = JsonConvert.DeserializeObject<GeoServiceModel>(response);
+                if (temp != null)
+                {
+                    geo.GeoCountry = temp.GeoCountry;
+                    geo.GeoCountryName = temp.GeoCountryName;
+                }
+            }
+            return geo;
+        }
+
+        public static string GetCountryISO()
+        {
+            try
+            {
+                var geo = GetGeo();
+                // GetGeo never returns null, so this always returns GeoCountry, which may be null.
+                // "US" is returned only after an exception.
+                if (geo != null)
+                {
+                    return geo.GeoCountry;
+                }
+            }
+            catch (Exception e)
+            {
+                // failed to get geo    
+                Trace.WriteLine("Failed to get geo.." + e);
+            }
+            return "US"; //set US as defalut            
+        }
+
+    }
+
+    public class GeoServiceModel
+    {
+        /// <summary>
+        /// The JSON names are the service's x-geocountry keys, not the property names.
+        /// </summary>
+        [JsonProperty("x-geocountry")]
+        public string GeoCountry { get; set; }
+        [JsonProperty("x-geocountryname")]
+        public string GeoCountryName { get; set; }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Security.Cryptography;
+
+namespace WebCompanionInstaller.Utils
+{
+    public class MD5ChangingEventArgs : EventArgs
+    {
+        public readonly byte[] NewData;
+
+        public MD5ChangingEventArgs(byte[] data)
+        {
+            // The copy keeps later changes to the caller's array out of NewData. A null data
+            // argument throws.
+            byte[] _NewData = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                _NewData[i] = data[i];
+            }
+            NewData = _NewData;
+        }
+
+        public MD5ChangingEventArgs(string data)
+        {
+            byte[] _NewData = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                // The cast keeps only the low byte of each UTF-16 character. For example, U+0141
+                // becomes 0x41, and the length equals the character count.
+                _NewData[i] = (byte)data[i];
+            }
+            NewData = _NewData;
+        }
+    }
+    public class MD5ChangedEventArgs : EventArgs
+    {
+        public readonly byte[] NewData;
+        /// <summary>
+        /// Value stores the hashed text exactly as passed in.
+        /// </summary>
+        public readonly string Value;
+
+        public MD5ChangedEventArgs(byte[] data, string HashedValue)
+        {
+            byte[] _NewData = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                _NewData[i] = data[i];
+            }
+            NewData = _NewData;
+            Value = HashedValue;
+        }
+
+        public MD5ChangedEventArgs(string data, string HashedValue)
+        {
+            byte[] _NewData = new byte[data.Length];
+            for (int i = 0; i < data.Length; i++)
+            {
+                _NewData[i] = (byte)data[i];
+            }
+            NewData = _NewData;
+            Value = HashedValue;
+        }
+    }
+}
