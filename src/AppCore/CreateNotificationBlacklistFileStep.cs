@@ -64,23 +64,9 @@ namespace WebCompanionInstaller.AppCore
                 // The feed must be a JSON array of strings. A response of "null" yields a null
                 // list, and the loop then throws into the catch.
                 List<string> notification_bllist = JsonConvert.DeserializeObject<List<string>>(apiResponse);
-                var notification_bllist_Txt = string.Empty;
-                foreach (var data in notification_bllist)
-                {
-                    // detect last item to remove trailing comma
-                    var last = notification_bllist.Last();
-                    // The comparison is by value, so a value that repeats the last entry also gets
-                    // no trailing comma. With ["a","b","a"] the result is "ab,a".
-                    if (data.Equals(last))
-                    {
-                        // Embedded quotes are stripped and whitespace trimmed from each entry.
-                        notification_bllist_Txt += data.Replace("\"", string.Empty).Trim();
-                    }
-                    else
-                    {
-                        notification_bllist_Txt += data.Replace("\"", string.Empty).Trim() + ",";
-                    }
-                }
+                // Embedded quotes are stripped and whitespace trimmed from each entry, and the
+                // entries are joined with commas.
+                var notification_bllist_Txt = string.Join(",", notification_bllist.Select(data => data.Replace("\"", string.Empty).Trim()));
                     // Install writes into the AppData folder, creating it open to everyone if
                     // missing. Otherwise the file is written only where the registered wppath
                     // already exists.

@@ -74,23 +74,10 @@ namespace WebCompanionInstaller.AppCore
                 string responseData = RestUtils.SendGetRequest(WhiteListURL);
                 List<string> _WhitelistData =
                                JsonConvert.DeserializeObject<List<string>>(responseData);
-                string strWhitelist = string.Empty;
 
                 // Quotes are removed and whitespace is trimmed. ["a.com", " b.com"] becomes
                 // "a.com,b.com".
-                foreach (string row in _WhitelistData)
-                {
-                    var LastItem = _WhitelistData.Last();
-
-                    if (row.Equals(LastItem))
-                    {
-                        strWhitelist += row.Replace("\"", string.Empty).Trim();
-                    }
-                    else
-                    {
-                        strWhitelist += row.Replace("\"", string.Empty).Trim() + ",";
-                    }
-                }
+                string strWhitelist = string.Join(",", _WhitelistData.Select(row => row.Replace("\"", string.Empty).Trim()));
               
                 if (IsInstall)
                 {
@@ -120,7 +107,7 @@ namespace WebCompanionInstaller.AppCore
                 }
 
             }
-            catch(Exception ex)
+            catch(System.Exception ex)
             {
                 // Download, parse and write failures are only reported here. No exception reaches
                 // the caller.

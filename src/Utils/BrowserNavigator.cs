@@ -19,7 +19,7 @@ namespace WebCompanionInstaller.Utils
             {
                 Process.Start(url);
             }
-            catch (Exception )
+            catch (System.Exception )
             {
             }
         }

@@ -27,7 +27,7 @@ namespace WebCompanionInstaller.Utils
 
                 return killed;
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Trace.WriteLine(e.Message);
             }

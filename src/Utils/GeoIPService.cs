@@ -39,7 +39,7 @@ namespace WebCompanionInstaller.Utils
                     return geo.GeoCountry;
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 // failed to get geo    
                 Trace.WriteLine("Failed to get geo.." + e);

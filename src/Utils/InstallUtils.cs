@@ -17,6 +17,7 @@ using Microsoft.Win32;
 namespace WebCompanionInstaller.Utils
 {
   using System.Reflection;
+  using ServiceController = System.ServiceProcess.ServiceController;
 
   internal class InstallUtils
     {
@@ -359,7 +360,7 @@ namespace WebCompanionInstaller.Utils
                 }
             }
             using (Microsoft.Win32.RegistryKey currentUserKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyPath, true))
-                using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath, true))
+                using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(keyPath))
                 {
                     RegistryWOW6432.CopyTo(currentUserKey, localMachineKey);
                 }

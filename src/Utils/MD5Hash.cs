@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 
 namespace WebCompanionInstaller.Utils
@@ -59,6 +60,28 @@ namespace WebCompanionInstaller.Utils
             }
             NewData = _NewData;
             Value = HashedValue;
+        }
+    }
+    /// <summary>
+    /// MD5 of a string, taken over the bytes MD5ChangingEventArgs makes of it.
+    /// </summary>
+    public class MD5Helper
+    {
+        public string StringValue { get; set; }
+
+        /// <summary>
+        /// 32 lower-case hex digits.
+        /// </summary>
+        public string HexDigest
+        {
+            get
+            {
+                using (var md5 = MD5.Create())
+                {
+                    var digest = md5.ComputeHash(new MD5ChangingEventArgs(StringValue).NewData);
+                    return string.Concat(digest.Select(b => b.ToString("x2")));
+                }
+            }
         }
     }
 }

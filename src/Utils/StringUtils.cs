@@ -1,5 +1,3 @@
-using WebCompanionInstaller.Properties;
-
 namespace WebCompanionInstaller.Utils
 {
     /// <summary>
