@@ -14,7 +14,7 @@ namespace WebCompanionInstaller.AppCore
         private CmdLineArgs argumentProcessor;
         private readonly string _platform = string.Empty;
 
-        private static readonly string _template = @"{{
+        internal static readonly string _template = @"{{
 	""platform"" : ""{0}""
 }}";      
 

@@ -36,13 +36,14 @@ namespace WebCompanionInstaller.AppCore
             {
                 if (File.Exists(_sourcePath))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(_destinationPath));
                     File.Copy(_sourcePath, _destinationPath, true);
                 }
             }
             catch (System.Exception ex)
             {
-                // Copy failures such as a locked destination or an absent folder surface as
-                // FileCopyException tagged with this step.
+                // Copy failures such as a locked destination surface as FileCopyException tagged
+                // with this step.
                 throw new FileCopyException(ex) { Step = this };
             }
         }

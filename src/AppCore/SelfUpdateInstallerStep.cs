@@ -13,7 +13,7 @@ using System.Collections.Generic;
 
 namespace WebCompanionInstaller.AppCore
 {
-    internal class SelfUpdateInstallerStep : DownloadStep
+    internal class SelfUpdateInstallerStep : DownloadStep, IInstallationStep
     {
         protected string[] _args;
 
