@@ -185,9 +185,9 @@ namespace WebCompanionInstaller
 
         /// <summary>
         /// A positive totalSteps starts a new sequence; zero or negative advances the current one.
-        /// Integer division loses precision: with 3 steps, 100/3 is 33, so the reports are 0, 33
-        /// and 66, never 100. If the first call has totalSteps of 0 or less, _TotalSteps is still 0
-        /// and the division throws.
+        /// Multiplying before the integer division rounds only once (6 of 7 steps is 85, not 84).
+        /// If the first call has totalSteps of 0 or less, _TotalSteps is still 0 and the division
+        /// throws.
         /// </summary>
         void CommunicationUtils_ReportProgress(int totalSteps, string msg)
         {
@@ -197,7 +197,7 @@ namespace WebCompanionInstaller
                 _CurrentStep = 0;
             }
 
-            worker.ReportProgress((100 / _TotalSteps) * _CurrentStep++, msg);
+            worker.ReportProgress(100 * _CurrentStep++ / _TotalSteps, msg);
         }
 
         /// <summary>

@@ -15,11 +15,8 @@ using System.Windows.Media.Animation;
 using WebCompanionInstaller.AppCore;
 using WebCompanionInstaller.Events;
 using WebCompanionInstaller.Events.Model;
-using WebCompanionInstaller.Servicies;
 using WebCompanionInstaller.UI;
-using WebCompanionInstaller.UI.Html;
 using WebCompanionInstaller.Utils;
-using CreateDatFileStep = WebCompanionInstaller.AppCore.CreateDatFileStep;
 using Timer = System.Timers.Timer;
 using System.Runtime.InteropServices;
 using System.Drawing;
@@ -282,9 +279,9 @@ namespace WebCompanionInstaller
                 _TotalSteps = totalSteps;
                 _CurrentStep = 0;
             }
-            // This uses integer division. With 3 steps each report adds 33, giving 0, 33 and 66.
+            // Multiplying before the integer division rounds only once (6 of 7 steps is 85, not 84).
             // The counter increments after use, so the first report after a reset shows 0.
-            worker.ReportProgress(100 / _TotalSteps * _CurrentStep++, msg);
+            worker.ReportProgress(100 * _CurrentStep++ / _TotalSteps, msg);
 
         }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using WebCompanionInstaller.AppCore;
-using WebCompanionInstaller.UI.Animation;
 using WebCompanionInstaller.Utils;
 
 namespace WebCompanionInstaller.UI
@@ -65,6 +64,7 @@ namespace WebCompanionInstaller.UI
 
             // Initialize our UI
             InitializeComponent();
+            SubscibeToSubViewEvents();
 
             this.ViewModel = new InstallerProgressViewModel();
 
@@ -72,8 +72,7 @@ namespace WebCompanionInstaller.UI
         }
 
         /// <summary>
-        /// Only this constructor wires the header's close and minimize events; the two-argument one
-        /// leaves them unsubscribed.
+        /// Both constructors wire the header's close and minimize events.
         /// </summary>
         public InstallationProgressView()
         {
@@ -240,10 +239,10 @@ namespace WebCompanionInstaller.UI
                 _CurrentStep = 0;
             }
 
-            // The integer division happens first, so with 7 steps each one adds 100/7 = 14 and the
-            // bar ends at 84, not 100. If no positive totalSteps has arrived yet, _TotalSteps is 0
-            // and this throws.
-            worker.ReportProgress(100 / _TotalSteps * _CurrentStep++, msg);
+            // Multiplying before the integer division rounds only once (6 of 7 steps is 85, not
+            // 14 * 6 = 84). If no positive totalSteps has arrived yet, _TotalSteps is 0 and this
+            // throws.
+            worker.ReportProgress(100 * _CurrentStep++ / _TotalSteps, msg);
         }
 
         private void progressReport(object sender, ProgressChangedEventArgs e)

@@ -16,6 +16,7 @@ namespace WebCompanionInstaller.UI
         private static InstallationSuccessView installationsuccessview;
         private static InstallerSelections installationselectionview;
         private static InstallationCancelView installationcancelview;
+        private static CustomErrorView custominterneterrorview;
         private static InstallationProgressView installationprogressview;
         private static CustomErrorView custominstallerrorview;
         private static ErrorView customuninstallerrorview;
@@ -70,9 +71,8 @@ namespace WebCompanionInstaller.UI
         }
 
         /// <summary>
-        /// When there is no connection this returns the install error view built with
-        /// InternetError, and it caches it in the same field as CustomInstallErrorView. Whichever
-        /// getter runs first fixes the error type both will show.
+        /// When there is no connection this returns an error view built with InternetError, cached
+        /// in its own field apart from CustomInstallErrorView.
         /// </summary>
         public static UserControl InstallationCancelView
         {
@@ -80,11 +80,11 @@ namespace WebCompanionInstaller.UI
             {
                 if(!InstallUtils.IsConnectionUp())
                 {
-                    if (custominstallerrorview == null)
+                    if (custominterneterrorview == null)
                     {
-                        custominstallerrorview = new CustomErrorView(ErrorType.InternetError);
+                        custominterneterrorview = new CustomErrorView(ErrorType.InternetError);
                     }
-                    return custominstallerrorview;
+                    return custominterneterrorview;
                 }
                 if (installationcancelview == null)
                 {

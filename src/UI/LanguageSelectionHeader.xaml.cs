@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using WebCompanionInstaller.AppCore;
-using WebCompanionInstaller.UI.Animation;
 using WebCompanionInstaller.Utils;
 using System.Diagnostics;
 using System.Windows.Documents;
@@ -27,6 +26,7 @@ namespace WebCompanionInstaller.UI
         public LanguageSelectionHeader()
         {
             InitializeComponent();
+            LanguageCombo.ItemsSource = Utils.LanguagesUtil.Languages;
             var uiCulture = System.Globalization.CultureInfo.CurrentUICulture.Name;
             ViewModel = new LanguageSelectionHeaderViewModel(uiCulture);
         }
@@ -79,7 +79,7 @@ namespace WebCompanionInstaller.UI
                 // two installer windows never stay open together.
                 Process.GetCurrentProcess().Kill();      
             }
-            catch (Exception)
+            catch (System.Exception)
             {
 
             }

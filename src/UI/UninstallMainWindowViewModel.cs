@@ -108,7 +108,7 @@ namespace WebCompanionInstaller.UI
                     }
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Trace.WriteLine("Error while reading settings from registry "+e.Message);
             }
@@ -133,7 +133,7 @@ namespace WebCompanionInstaller.UI
                     campaignID = jsJson["campaign"].ToString();
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
 
                 Trace.WriteLine("Error while reading partner info from partner.txt " + e.Message);
@@ -164,7 +164,7 @@ namespace WebCompanionInstaller.UI
                     versionType = jsJson["version"].ToString();
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
 
                 Trace.WriteLine("Error while reading version info from uninstallInfo.txt " + e.Message);

@@ -97,7 +97,7 @@ namespace WebCompanionInstaller.UI
                     }
                 }
             }
-            catch (Exception e1)
+            catch (System.Exception e1)
             {
                 Trace.WriteLine("Error while reading settings from registry " + e1.Message);
             }
@@ -127,7 +127,7 @@ namespace WebCompanionInstaller.UI
                     
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Trace.WriteLine("Error while reading partner info from partner.txt " + e.Message);
             }
@@ -165,7 +165,7 @@ namespace WebCompanionInstaller.UI
                     versionType = items["version"].ToString();
                 }
             }
-            catch (Exception e)
+            catch (System.Exception e)
             {
                 Trace.WriteLine("Error while reading version info from uninstallInfo.txt " + e.Message);
             }

@@ -1,0 +1,35 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WebCompanionInstaller.UI
+{
+    /// <summary>
+    /// Interaction logic for InstallationCancelView.xaml
+    /// </summary>
+    public partial class InstallationCancelView : UserControl
+    {
+        public InstallationCancelView()
+        {
+            InitializeComponent();
+            DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
+            DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;
+        }
+
+        private void DialogHeader_MinimizeButtonClicked(object sender, EventArgs e)
+        {
+            var win = Window.GetWindow(this);
+            win.WindowState = WindowState.Minimized;
+        }
+
+        private void DialogHeader_CloseButtonClicked(object sender, EventArgs e)
+        {
+            System.Windows.Application.Current.MainWindow.Close();
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.Application.Current.MainWindow.Close();
+        }
+    }
+}
