@@ -5,13 +5,26 @@ namespace WebCompanionInstaller.AppCore
 {
     /// <summary>
     /// Reports the environment (antivirus, virtual machine, install flag) and requires the installed
-    /// .NET Framework to be version 4.
+    /// .NET Framework to be version 4. UpdatePrerequisiteStep makes the same check without the
+    /// reports.
     /// </summary>
     class PrerequisitesStep : IInstallationStep
     {
+        private readonly bool _reportEnvironment;
+
+        public PrerequisitesStep()
+            : this(true)
+        {
+        }
+
+        protected PrerequisitesStep(bool reportEnvironment)
+        {
+            _reportEnvironment = reportEnvironment;
+        }
+
         #region IInstallationStep Members
 
-        public string StepName
+        public virtual string StepName
         {
             get { return "Prerequisites"; }
         }
@@ -23,9 +36,12 @@ namespace WebCompanionInstaller.AppCore
 
         public void Perform()
         {
-            InstallUtils.ReportInstalledAntivirus();
-            InstallUtils.SafeCall(InstallUtils.ReportIsMachineVM);
-            InstallUtils.ReportInstallFlag();
+            if (_reportEnvironment)
+            {
+                InstallUtils.ReportInstalledAntivirus();
+                InstallUtils.SafeCall(InstallUtils.ReportIsMachineVM);
+                InstallUtils.ReportInstallFlag();
+            }
 
             try
             {
