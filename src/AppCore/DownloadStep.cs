@@ -100,10 +100,9 @@ namespace WebCompanionInstaller.AppCore
                     var request = (HttpWebRequest)WebRequest.Create(url);
                     request.Timeout = (int)(deadline - DateTime.UtcNow).TotalMilliseconds;
                     request.ReadWriteTimeout = request.Timeout;
-                    var userAgent = InstallUtils.GetUserAgent();
-                    if (userAgent != null)
+                    if (RestUtils.UserAgent != null)
                     {
-                        request.UserAgent = userAgent;
+                        request.UserAgent = RestUtils.UserAgent;
                     }
 
                     string hash;

@@ -14,6 +14,17 @@ namespace WebCompanionInstaller.Utils
     {
         private const int TimeoutMs = 30000;
 
+        /// <summary>
+        /// InstallUtils.GetUserAgent asks WMI for the OS name, so it is read once per run, not for
+        /// every report.
+        /// </summary>
+        private static readonly Lazy<string> _userAgent = new Lazy<string>(InstallUtils.GetUserAgent);
+
+        internal static string UserAgent
+        {
+            get { return _userAgent.Value; }
+        }
+
         internal static string SendGetRequest(string url, List<KeyValuePair<string, string>> parms = null)
         {
             if (parms != null && parms.Count > 0)
@@ -41,10 +52,9 @@ namespace WebCompanionInstaller.Utils
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = method;
             request.Timeout = TimeoutMs;
-            var userAgent = InstallUtils.GetUserAgent();
-            if (userAgent != null)
+            if (UserAgent != null)
             {
-                request.UserAgent = userAgent;
+                request.UserAgent = UserAgent;
             }
             return request;
         }
