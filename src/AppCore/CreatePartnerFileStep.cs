@@ -8,8 +8,10 @@ namespace WebCompanionInstaller.AppCore
 {
     /// <summary>
     /// Writes Partner.txt and ServicePartnerInfo.txt with the partner and campaign into the options
-    /// folder (the per-user one with --nonadmin). When the installer's process name carries a
-    /// tracking id, it also fetches the tracking parameters and writes TrackingData.txt.
+    /// folder (the per-user one with --nonadmin). A run without its own partner or campaign keeps
+    /// those of the ServicePartnerInfo.txt already there (--enablewp copies it from the per-user
+    /// install). When the installer's process name carries a tracking id, it also fetches the
+    /// tracking parameters, and, except with --nonadmin, writes the all-users TrackingData.txt.
     /// </summary>
     class CreatePartnerFileStep : IInstallationStep
     {
@@ -42,17 +44,25 @@ namespace WebCompanionInstaller.AppCore
                     Partner = CommunicationUtils.DataCollector.Partner ?? string.Empty,
                     Campaign = CommunicationUtils.DataCollector.Campaign ?? string.Empty
                 };
+                var servicePartnerFile = Path.Combine(optionsFolder, StringUtils.ServicePartnerInfoTxtFileName);
+                if (partnerInfo.Partner.Length == 0 && partnerInfo.Campaign.Length == 0 && File.Exists(servicePartnerFile))
+                {
+                    partnerInfo = JsonConvert.DeserializeObject<PartnerInfo>(File.ReadAllText(servicePartnerFile));
+                }
                 var json = JsonConvert.SerializeObject(partnerInfo);
 
                 Directory.CreateDirectory(optionsFolder);
                 File.WriteAllText(Path.Combine(optionsFolder, StringUtils.PartnerTxtFileName), json);
-                File.WriteAllText(Path.Combine(optionsFolder, StringUtils.ServicePartnerInfoTxtFileName), json);
+                File.WriteAllText(servicePartnerFile, json);
 
                 var trackingId = InstallUtils.ProcessTrackingId(Process.GetCurrentProcess().ProcessName);
                 if (!string.IsNullOrEmpty(trackingId))
                 {
                     CommunicationUtils.TrackingData = InstallUtils.GetKeyValuePairFromTrackingId(trackingId);
-                    InstallUtils.CreateTrackingDataFile();
+                    if (!_cmdArgs.CheckArg("nonadmin"))
+                    {
+                        InstallUtils.CreateTrackingDataFile();
+                    }
                 }
             }
             catch (System.Exception ex)

@@ -177,6 +177,8 @@ namespace WebCompanionInstaller.Tests
         {
             Directory.CreateDirectory(InstallUtils.GetAppDataOptionsFolder());
             File.WriteAllText(Path.Combine(InstallUtils.GetAppDataOptionsFolder(), "Language.txt"), "de");
+            File.WriteAllText(Path.Combine(InstallUtils.GetAppDataOptionsFolder(), StringUtils.ServicePartnerInfoTxtFileName), "{\"campaign\":\"c1\",\"partner\":\"p1\"}");
+            CommunicationUtils.FillDataCollector("--enablewp");
             using (var key = Registry.CurrentUser.CreateSubKey(ProductRegistryScope.ProductKey))
             {
                 key.SetValue("MachineId", "machine-1");
@@ -185,7 +187,7 @@ namespace WebCompanionInstaller.Tests
 
             foreach (var step in Controller.GetEnableWPProcedure(null, "--enablewp"))
             {
-                if (step is FileCopyStep)
+                if (step is FileCopyStep || step is CreatePartnerFileStep)
                 {
                     step.Perform();
                 }
@@ -198,6 +200,10 @@ namespace WebCompanionInstaller.Tests
 
             Assert.Equal("de", File.ReadAllText(Path.Combine(InstallUtils.GetOptionsFolder(), "Language.txt")));
             Assert.False(File.Exists(Path.Combine(InstallUtils.GetOptionsFolder(), "install.txt")));
+            foreach (var name in new[] { StringUtils.PartnerTxtFileName, StringUtils.ServicePartnerInfoTxtFileName })
+            {
+                Assert.Equal("{\"campaign\":\"c1\",\"partner\":\"p1\"}", File.ReadAllText(Path.Combine(InstallUtils.GetOptionsFolder(), name)));
+            }
             using (var machine = Registry.LocalMachine.OpenSubKey(ProductRegistryScope.ProductKey))
             using (var user = Registry.CurrentUser.OpenSubKey(ProductRegistryScope.ProductKey))
             {
