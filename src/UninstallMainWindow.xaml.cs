@@ -89,6 +89,8 @@ namespace WebCompanionInstaller
 
             int LogicalScreenWidth = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
             int LogicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            g.ReleaseHdc(desktop);
+            g.Dispose();
             if(LogicalScreenHeight >= 144)
             {
                 return 0.75;
@@ -128,7 +130,8 @@ namespace WebCompanionInstaller
 
         /// <summary>
         /// Cancellation is checked first, so a cancelled run never shows the error page even when
-        /// the result is nonzero. Any nonzero result from the controller counts as failure.
+        /// the result is nonzero. Any nonzero result from the controller, or an exception thrown on
+        /// the worker, counts as failure.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -136,7 +139,7 @@ namespace WebCompanionInstaller
             {
                 SetPage(InstallerViews.InstallationCancelView);
             }
-            else if (_OperationResult != 0 ){
+            else if (_OperationResult != 0 || e.Error != null){
                 SetPage(InstallerViews.CustomUninstallErrorView); 
             
             }

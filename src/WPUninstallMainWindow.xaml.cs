@@ -121,6 +121,8 @@ namespace WebCompanionInstaller
 
             int LogPixelsX = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
             int LogPixelsY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            g.ReleaseHdc(desktop);
+            g.Dispose();
             // These are standard Windows DPI steps, where 96 is 100%: 144 is 150% and gives 0.75,
             // and 120 is 125% and gives 0.9. Anything below 120 keeps full size.
             if (LogPixelsY >= 144)
@@ -235,13 +237,13 @@ namespace WebCompanionInstaller
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Cancellation takes precedence. Otherwise a zero result is success and any other
-            // value shows the error page.
+            // Cancellation takes precedence. Otherwise a zero result is success, and any other
+            // value or an exception thrown on the worker shows the error page.
             if (e.Cancelled)
             {
                 SetPage(InstallerViews.InstallationCancelView);
             }
-            else if (_OperationResult != 0)
+            else if (_OperationResult != 0 || e.Error != null)
             {
                 SetPage(InstallerViews.CustomUninstallErrorView);
             }

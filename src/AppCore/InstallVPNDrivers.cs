@@ -38,16 +38,23 @@ namespace WebCompanionInstaller.AppCore
         {
             try
             {                
-                Process process = new Process();
-                process.StartInfo.FileName = "msiexec";
-                process.StartInfo.WorkingDirectory = InstallUtils.GetWcRunFolder();
-                // The package is chosen by OS bitness, and INSTALL_FOLDER is quoted so paths with
-                // spaces stay one argument.
-                process.StartInfo.Arguments = " /quiet" + (_isUnInstall ? " /uninstall " : " /i ") + (InstallUtils.Is64BitOs() ? InstallUtils.VPNDriverInstaller64Bit : InstallUtils.VPNDriverInstaller32Bit) + " INSTALL_FOLDER=\"" + InstallUtils.GetWcRunFolder() + "\"";
-                process.Start();
-                // The wait is bounded at 60 seconds. The exit code is not checked, so a failed or
-                // still-running msiexec is not reported as an error.
-                process.WaitForExit(60000); // Waits here for the process to exit.
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = "msiexec";
+                    process.StartInfo.WorkingDirectory = InstallUtils.GetWcRunFolder();
+                    // The package is chosen by OS bitness, and INSTALL_FOLDER is quoted so paths with
+                    // spaces stay one argument.
+                    process.StartInfo.Arguments = " /quiet" + (_isUnInstall ? " /uninstall " : " /i ") + (InstallUtils.Is64BitOs() ? InstallUtils.VPNDriverInstaller64Bit : InstallUtils.VPNDriverInstaller32Bit) + " INSTALL_FOLDER=\"" + InstallUtils.GetWcRunFolder() + "\"";
+                    process.Start();
+                    // The wait is bounded at 60 seconds. A still-running msiexec fails the step, and
+                    // so does any exit code but success (0) or success with a reboot pending (3010);
+                    // an uninstall also accepts 1605, a package that is no longer installed.
+                    if (!process.WaitForExit(60000) ||
+                        (process.ExitCode != 0 && process.ExitCode != 3010 && !(_isUnInstall && process.ExitCode == 1605)))
+                    {
+                        throw new System.Exception("msiexec " + process.StartInfo.Arguments + " did not succeed");
+                    }
+                }
             }
             catch (System.Exception ex)
             {

@@ -151,11 +151,13 @@ namespace WebCompanionInstaller.AppCore
             String username = String.Empty;
             try
             {
-                var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-                var mc = searcher.Get();
-                // UserName is null when no one is logged on interactively, and that leads to the
-                // fallback above.
-                username = (string)mc.Cast<ManagementBaseObject>().First()["UserName"];
+                using (var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+                using (var mc = searcher.Get())
+                {
+                    // UserName is null when no one is logged on interactively, and that leads to the
+                    // fallback above.
+                    username = (string)mc.Cast<ManagementBaseObject>().First()["UserName"];
+                }
             }
             catch(ArgumentException)
             {

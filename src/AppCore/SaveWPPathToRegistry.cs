@@ -41,7 +41,8 @@ namespace WebCompanionInstaller.AppCore
                 var key_name = string.Format("SOFTWARE\\{0}\\{1}", Company, Product);
 
                 // Outside install, an existing wppath is kept. Otherwise it is derived from ffpath
-                // by dropping the "Firefox\" and "Mozilla\" segments.
+                // by dropping the "Firefox\" and "Mozilla\" segments, or without ffpath from the
+                // AppData folder.
                 if (!_inInstall)
                 {
                     _wppath = InstallUtils.GetWPPathFromRegistry(key_name);
@@ -51,6 +52,8 @@ namespace WebCompanionInstaller.AppCore
                         _wppath = GetFFPathFromRegistry(key_name);
                         _wppath = _wppath.Replace("Firefox\\", "");
                         _wppath = _wppath.Replace("Mozilla\\", "");
+                        if (string.IsNullOrEmpty(_wppath))
+                            _wppath = InstallUtils.GetAppDataFolder();
                         SetWPPathToRegistry(key_name);
                     }
                 }
@@ -69,8 +72,8 @@ namespace WebCompanionInstaller.AppCore
         private string GetFFPathFromRegistry(string key_name)
         {
             var ffpath = string.Empty;
-            // CreateSubKey creates the key if absent, so an empty key yields an empty ffpath. The
-            // path then resolves relative to "Melraria\Web Companion\".
+            // CreateSubKey creates the key if absent, so an empty key yields an empty ffpath, and
+            // Perform then starts from the AppData folder.
             using (var key = Registry.LocalMachine.CreateSubKey(key_name))
             {
                 if (key != null)

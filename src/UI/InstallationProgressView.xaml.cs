@@ -253,17 +253,20 @@ namespace WebCompanionInstaller.UI
 
         /// <summary>
         /// Cancelled is checked before the result, so a cancelled run never shows the error page
-        /// even when _OperationResult is non-zero.
+        /// even when _OperationResult is non-zero. An exception thrown by the worker shows the error
+        /// page. The run is over, so this view stops listening for progress.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            CommunicationUtils.ReportProgress -= CommunicationUtils_ReportProgress;
+
             if (e.Cancelled)
             {
                 SetPage(InstallerViews.InstallationCancelView);
             }
             else
             {
-                if (_OperationResult != 0)
+                if (_OperationResult != 0 || e.Error != null)
                 {
                     SetPage(InstallerViews.CustomInstallErrorView);
                 }

@@ -15,14 +15,16 @@ namespace WebCompanionInstaller.Utils
         {
             try
             {
-                bool killed = Process.GetProcessesByName("firefox").Count() > 0;
-                foreach (var process in Process.GetProcessesByName("firefox"))
+                var processes = Process.GetProcessesByName("firefox");
+                bool killed = processes.Count() > 0;
+                foreach (var process in processes)
                 {
                     if (!process.HasExited)
                     {
                         process.Kill();
                         process.WaitForExit(1000);
                     }
+                    process.Dispose();
                 }
 
                 return killed;
@@ -81,6 +83,7 @@ namespace WebCompanionInstaller.Utils
                     break;
                 }
             }
+            testKey.Close();
 
             return IfExist;
         }

@@ -32,9 +32,8 @@ namespace WebCompanionInstaller.Utils
             try
             {
                 var geo = GetGeo();
-                // GetGeo never returns null, so this always returns GeoCountry, which may be null.
-                // "US" is returned only after an exception.
-                if (geo != null)
+                // A reply without a country falls through to the "US" default, as an exception does.
+                if (geo != null && !string.IsNullOrEmpty(geo.GeoCountry))
                 {
                     return geo.GeoCountry;
                 }

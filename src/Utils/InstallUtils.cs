@@ -402,7 +402,7 @@ namespace WebCompanionInstaller.Utils
                         key.SetValue("URLInfoAbout", "http://www.vendor.example");
                         key.SetValue("Contact", "support@vendor.example");
                         key.SetValue("InstallDate", installedDate ?? CommunicationUtils.DataCollector.InstallDate);
-                        key.SetValue("UninstallString",  GetPathToInstallerExe() + " --uninstall");                    
+                        key.SetValue("UninstallString",  "\"" + GetPathToInstallerExe() + "\" --uninstall");                    
 
                         return versionInfo.ProductVersion;
                     }
@@ -466,7 +466,7 @@ namespace WebCompanionInstaller.Utils
                 key.SetValue("URLInfoAbout", "http://www.vendor.example");
                 key.SetValue("Contact", "support@vendor.example");
                 key.SetValue("InstallDate", installDate ?? CommunicationUtils.DataCollector.InstallDate);
-                key.SetValue("UninstallString", GetPathToInstallerExeNonAdmin() + " --uninstall --nonadmin");
+                key.SetValue("UninstallString", "\"" + GetPathToInstallerExeNonAdmin() + "\" --uninstall --nonadmin");
 
                 return versionInfo.ProductVersion;
             }
@@ -974,7 +974,9 @@ namespace WebCompanionInstaller.Utils
             var keyPath = String.Format(@"SOFTWARE\{0}\{1}", Company, Product);
             if (CommunicationUtils.CurrentScenario == CommunicationUtils.Scenarion.Update)
             {               
-                    WCAppDataPath = GetWPPathFromRegistry(keyPath);
+                    var wpPath = GetWPPathFromRegistry(keyPath);
+                    if (!string.IsNullOrEmpty(wpPath))
+                        WCAppDataPath = wpPath;
             }
 
 
@@ -1024,6 +1026,7 @@ namespace WebCompanionInstaller.Utils
             catch (System.Exception exp)
             {
                 Trace.WriteLine(exp.Message);
+                throw;
             }
             return null;
         }
@@ -1199,7 +1202,7 @@ namespace WebCompanionInstaller.Utils
             var directorySecurity = directoryInfo.GetAccessControl();
             var everyoneSid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
 
-            directorySecurity.AddAccessRule(new FileSystemAccessRule(everyoneSid, FileSystemRights.FullControl, AccessControlType.Allow));
+            directorySecurity.AddAccessRule(new FileSystemAccessRule(everyoneSid, FileSystemRights.Modify, AccessControlType.Allow));
             directoryInfo.SetAccessControl(directorySecurity);
         }
 
@@ -1253,7 +1256,7 @@ namespace WebCompanionInstaller.Utils
         public static bool IsVistaOrHigher()
         {
             OperatingSystem OSInfo = Environment.OSVersion;
-            return OSInfo.Platform == PlatformID.Win32NT && OSInfo.Version.Major == 6;
+            return OSInfo.Platform == PlatformID.Win32NT && OSInfo.Version.Major >= 6;
         }
 
         public static string GetOSVersion()
@@ -1624,7 +1627,7 @@ namespace WebCompanionInstaller.Utils
                 classesRootKey.SetValue("", value);
                 classesRootKey.SetValue("URL Protocol", "");
                 RegistryKey shellOpenKey = classesRootKey.CreateSubKey(@"shell\open\command");
-                value = exePath + " %1";
+                value = "\"" + exePath + "\" \"%1\"";
                 shellOpenKey.SetValue("", value);
                 shellOpenKey.Close();
                 classesRootKey.Close();
@@ -1640,6 +1643,7 @@ namespace WebCompanionInstaller.Utils
                 var classesRootKey = Registry.ClassesRoot.OpenSubKey(productName);
                 if (classesRootKey != null)
                 {
+                    classesRootKey.Close();
                     result = true;
                 }
                 else
@@ -1756,7 +1760,7 @@ namespace WebCompanionInstaller.Utils
                         if (installedValue != null)
                         {
                             int installed = (int)installedValue;
-                            isMachineVM = true;
+                            isMachineVM = installed == 1;
                         }
                     }
                 }
@@ -1802,7 +1806,7 @@ namespace WebCompanionInstaller.Utils
                         key.SetValue("URLInfoAbout", "http://www.vendor.example");
                         key.SetValue("Contact", "support@vendor.example");
                         key.SetValue("InstallDate", installedDate ?? CommunicationUtils.DataCollector.InstallDate);
-                        key.SetValue("UninstallString", GetPathToInstallerExe() + " --uninstall --runbundle");
+                        key.SetValue("UninstallString", "\"" + GetPathToInstallerExe() + "\" --uninstall --runbundle");
 
                         return versionInfo.ProductVersion;
                     }
@@ -1865,7 +1869,7 @@ namespace WebCompanionInstaller.Utils
                         key.SetValue("URLInfoAbout", "http://www.vendor.example");
                         key.SetValue("Contact", "support@vendor.example");
                         key.SetValue("InstallDate", installedDate ?? CommunicationUtils.DataCollector.InstallDate);
-                        key.SetValue("UninstallString", GetPathToInstallerExeNonAdmin() + " --uninstall --runbundle");
+                        key.SetValue("UninstallString", "\"" + GetPathToInstallerExeNonAdmin() + "\" --uninstall --runbundle --nonadmin");
 
                         return versionInfo.ProductVersion;
                     }

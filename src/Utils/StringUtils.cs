@@ -87,7 +87,7 @@ namespace WebCompanionInstaller.Utils
         public const string PPWebCompanionDomain = "http://pp.product.example";
         public const string DCISafetyPagePreprodURL = PPWebCompanionDomain + "/unsafe.php?utm_source=WC";
 
-        public const string FlowMelrariaDomain = "https://flow.vendor.example/v1/event-stat";
+        public const string FlowMelrariaDomain = "https://flow.vendor.example";
         public const string EventURLFlow = FlowMelrariaDomain + "/v1/event-stat";
         
         #endregion

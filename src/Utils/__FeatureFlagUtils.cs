@@ -149,8 +149,8 @@ namespace WebCompanionInstaller.Utils
             argumentProcessor = new CmdLineArgs(args);
 
             ReportDataCollector telemetryData = CommunicationUtils.DataCollector;
-            // This can be null when the geo service answers without a country. The Geo fallback
-            // below covers that.
+            // GetCountryISO falls back to "US" when the geo service fails or answers without a
+            // country.
             string country = GeoIPService.GetCountryISO();
             string partnerId = telemetryData.Partner;
             string campaignId = telemetryData.Campaign;

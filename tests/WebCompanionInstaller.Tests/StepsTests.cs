@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Ionic.Zip;
 using Microsoft.Win32;
 using WebCompanionInstaller.AppCore;
+using WebCompanionInstaller.Exception;
 using WebCompanionInstaller.Utils;
 using Xunit;
 
@@ -24,6 +26,7 @@ namespace WebCompanionInstaller.Tests
         private readonly ProductRegistryScope _registry = new ProductRegistryScope();
         private readonly bool _hadCommonMelraria = Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Melraria"));
         private readonly bool _hadUninstallKey = Registry.LocalMachine.OpenSubKey(UninstallKey) != null;
+        private readonly bool _hadUserUninstallKey = Registry.CurrentUser.OpenSubKey(UninstallKey) != null;
 
         public StepsTests()
         {
@@ -44,13 +47,21 @@ namespace WebCompanionInstaller.Tests
             data.ComponentZip = null;
 
             _registry.Dispose();
-            foreach (var name in ProductUninstallEntries())
+            Registry.ClassesRoot.DeleteSubKeyTree(InstallUtils.Product.Replace(" ", ""), false);
+            foreach (var hive in new[] { Registry.LocalMachine, Registry.CurrentUser })
             {
-                Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + "\\" + name);
+                foreach (var name in ProductUninstallEntries(hive))
+                {
+                    hive.DeleteSubKeyTree(UninstallKey + "\\" + name);
+                }
             }
             if (!_hadUninstallKey)
             {
                 Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
+            }
+            if (!_hadUserUninstallKey)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
             }
             if (!_hadCommonMelraria)
             {
@@ -103,8 +114,89 @@ namespace WebCompanionInstaller.Tests
                 }
             }
 
-            Assert.Single(ProductUninstallEntries());
+            Assert.Single(ProductUninstallEntries(Registry.LocalMachine));
             Assert.Equal("20190102", InstallUtils.GetInstallDate());
+        }
+
+        [Fact]
+        public void BundleEntryOfAPerUserInstallUninstallsPerUser()
+        {
+            Directory.CreateDirectory(InstallUtils.GetWcRunFolderNonAdmin());
+            File.Copy(typeof(Controller).Assembly.Location, Path.Combine(InstallUtils.GetWcRunFolderNonAdmin(), "WebCompanion.exe"));
+            Registry.CurrentUser.CreateSubKey(UninstallKey).Close();
+            CommunicationUtils.FillDataCollector("--nonadmin", "--runbundle");
+
+            NonAdminController.GetInstallationProcedure(null, "--nonadmin", "--runbundle").OfType<UninstallByBundleStep>().Single().Perform();
+
+            using (var entry = Registry.CurrentUser.OpenSubKey(UninstallKey + "\\" + ProductUninstallEntries(Registry.CurrentUser).Single()))
+            {
+                Assert.Equal("\"" + InstallUtils.GetPathToInstallerExeNonAdmin() + "\" --uninstall --runbundle --nonadmin", entry.GetValue("UninstallString"));
+            }
+        }
+
+        [Fact]
+        public void DeepLinkCommandQuotesTheExeAndTheLink()
+        {
+            Controller.GetInstallationProcedure(null).OfType<SaveDeepLinkingRegistry>().First().Perform();
+
+            using (var command = Registry.ClassesRoot.OpenSubKey(InstallUtils.Product.Replace(" ", "") + @"\shell\open\command"))
+            {
+                Assert.Equal("\"" + Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe") + "\" \"%1\"", command.GetValue(""));
+            }
+        }
+
+        [Fact]
+        public void InstallTxtGetsTheDefaultCountryWhenTheGeoReplyHasNone()
+        {
+            var proxy = WebRequest.DefaultWebProxy;
+            using (var server = new LoopbackServer("{}"))
+            {
+                // The geo service's address is fixed, so the loopback server answers as its proxy.
+                WebRequest.DefaultWebProxy = new WebProxy(server.Url);
+                try
+                {
+                    Controller.GetInstallationProcedure(null).OfType<CreateInstallTxtFile>().Single().Perform();
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = proxy;
+                }
+            }
+
+            Assert.Contains("\"geo\":\"US\"", File.ReadAllText(Path.Combine(InstallUtils.GetOptionsFolder(), StringUtils.InstallTxtFileName)));
+        }
+
+        [Fact]
+        public void VpnDriverStepFailsWhenMsiexecFails()
+        {
+            // A script named msiexec, first on the PATH, fails as msiexec does.
+            var bin = Directory.CreateDirectory(Path.Combine(_root, "bin")).FullName;
+            File.WriteAllText(Path.Combine(bin, "msiexec"), "#!/bin/sh\nexit 1603\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(bin, "msiexec") + "\"").WaitForExit();
+            SetEnv("PATH", bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Directory.CreateDirectory(InstallUtils.GetWcRunFolder());
+
+            Assert.Throws<ExecuteCommandException>(() => new InstallVPNDrivers(false).Perform());
+        }
+
+        [Fact]
+        public void UpdateWithoutWppathKeepsTheWebProtectionListsInTheAppDataFolder()
+        {
+            var scenario = CommunicationUtils.CurrentScenario;
+            CommunicationUtils.CurrentScenario = CommunicationUtils.Scenarion.Update;
+            try
+            {
+                InstallUtils.GenerateWebProtectionRegistry(false);
+            }
+            finally
+            {
+                CommunicationUtils.CurrentScenario = scenario;
+            }
+
+            using (var key = Registry.LocalMachine.OpenSubKey(ProductRegistryScope.ProductKey + @"\WebProtection"))
+            {
+                Assert.True(Path.IsPathRooted((string)key.GetValue("BlakListPath")));
+            }
         }
 
         [Fact]
@@ -264,9 +356,9 @@ namespace WebCompanionInstaller.Tests
             return types;
         }
 
-        private static string[] ProductUninstallEntries()
+        private static string[] ProductUninstallEntries(RegistryKey hive)
         {
-            using (var uninstall = Registry.LocalMachine.OpenSubKey(UninstallKey))
+            using (var uninstall = hive.OpenSubKey(UninstallKey))
             {
                 if (uninstall == null)
                 {

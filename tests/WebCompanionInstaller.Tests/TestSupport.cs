@@ -10,8 +10,8 @@ using Microsoft.Win32;
 namespace WebCompanionInstaller.Tests
 {
     /// <summary>
-    /// An HTTP endpoint on 127.0.0.1 that answers every request with one body and keeps what it
-    /// was sent.
+    /// An HTTP endpoint, reached at 127.0.0.1, that answers every request with one body and keeps
+    /// what it was sent.
     /// </summary>
     internal sealed class LoopbackServer : IDisposable
     {
@@ -32,7 +32,8 @@ namespace WebCompanionInstaller.Tests
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Url = string.Format("http://127.0.0.1:{0}/", port);
-            _listener.Prefixes.Add(Url);
+            // Any host name, so that the server can also answer as a proxy.
+            _listener.Prefixes.Add(string.Format("http://*:{0}/", port));
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
