@@ -141,7 +141,7 @@ namespace WebCompanionInstaller.Tests
 
             using (var command = Registry.ClassesRoot.OpenSubKey(InstallUtils.Product.Replace(" ", "") + @"\shell\open\command"))
             {
-                Assert.Equal("\"" + Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe") + "\" \"%1\"", command.GetValue(""));
+                Assert.Equal("\"" + InstallUtils.GetPathToExe() + "\" \"%1\"", command.GetValue(""));
             }
         }
 
