@@ -57,8 +57,7 @@ namespace WebCompanionInstaller.Utils
             // check IE Version
             if (!string.IsNullOrEmpty(ieVer))
             {
-                var idxIeVer = int.Parse(ieVer.Split('.')[0]);
-                return idxIeVer;
+                return int.Parse(ieVer.Split('.')[0]);
             }
 
             return -1;
@@ -72,20 +71,19 @@ namespace WebCompanionInstaller.Utils
         /// </summary>
         public static bool CheckBrowserInstalled(string browserName)
         {
-            bool IfExist = false;
-            RegistryKey HKLm = Registry.LocalMachine;
-            RegistryKey testKey = HKLm.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
+            bool exists = false;
+            RegistryKey testKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
             foreach (string item in testKey.GetSubKeyNames())
             {
                 if (item.ToLower().Contains(browserName.ToLower()))
                 {
-                    IfExist = true;
+                    exists = true;
                     break;
                 }
             }
             testKey.Close();
 
-            return IfExist;
+            return exists;
         }
         #endregion
     }

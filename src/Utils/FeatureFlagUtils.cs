@@ -144,7 +144,7 @@ namespace WebCompanionInstaller.Utils
         /// on _isPreProd. It must run before either URL getter for the staging choice to take
         /// effect.
         /// </summary>
-        public static FeatureFlagRequest PrepareRequestData(string _version,params string[] args)
+        public static FeatureFlagRequest PrepareRequestData(string version, params string[] args)
         {
             argumentProcessor = new CmdLineArgs(args);
 
@@ -188,7 +188,7 @@ namespace WebCompanionInstaller.Utils
             }
 
             // Empty partner or campaign is sent as "NA", and an empty country as "US". An empty
-            // _version falls back to the telemetry version. TriggerEvent, featurewp and featureal
+            // version falls back to the telemetry version. TriggerEvent, featurewp and featureal
             // are always the same.
             return new FeatureFlagRequest
             {   
@@ -198,7 +198,7 @@ namespace WebCompanionInstaller.Utils
                 Geo = !string.IsNullOrEmpty(country) ? country : "US",
                 TriggerEvent = "installer",
                 TriggerType = triggerType,
-                Version = string.IsNullOrEmpty(_version) ? telemetryData.Version : _version,
+                Version = string.IsNullOrEmpty(version) ? telemetryData.Version : version,
                 featurewp = true,
                 featureal = true
             };
@@ -210,16 +210,16 @@ namespace WebCompanionInstaller.Utils
         /// </summary>
         public static string GetFeatureFlagUrl()
         {
-            string _url = string.Empty;
+            string url = string.Empty;
             if (_isPreProd)
             {
-                _url = FeatureFlagStagingUrl;
+                url = FeatureFlagStagingUrl;
             }
             else
             {
-                _url = FeatureFlagUrl;
+                url = FeatureFlagUrl;
             }
-            return _url;
+            return url;
         }
 
         /// <summary>
@@ -228,16 +228,16 @@ namespace WebCompanionInstaller.Utils
         /// </summary>
         public static string GetFeatureFlagFeatureUrl()
         {
-            string _url = string.Empty;
+            string url = string.Empty;
             if (_isPreProd)
             {
-                _url = FeatureFlagFeatureStagingUrl;
+                url = FeatureFlagFeatureStagingUrl;
             }
             else
             {
-                _url = FeatureFlagFeatureUrl;
+                url = FeatureFlagFeatureUrl;
             }
-            return _url;
+            return url;
         }
 
     }

@@ -17,11 +17,11 @@ namespace WebCompanionInstaller.Utils
             var response = RestUtils.SendGetRequest("http://geo.example/", null);         
             if (response != null)
             {
-                var temp = JsonConvert.DeserializeObject<GeoServiceModel>(response);
-                if (temp != null)
+                var reply = JsonConvert.DeserializeObject<GeoServiceModel>(response);
+                if (reply != null)
                 {
-                    geo.GeoCountry = temp.GeoCountry;
-                    geo.GeoCountryName = temp.GeoCountryName;
+                    geo.GeoCountry = reply.GeoCountry;
+                    geo.GeoCountryName = reply.GeoCountryName;
                 }
             }
             return geo;
@@ -43,7 +43,7 @@ namespace WebCompanionInstaller.Utils
                 // failed to get geo    
                 Trace.WriteLine("Failed to get geo.." + e);
             }
-            return "US"; //set US as defalut            
+            return "US"; //set US as default            
         }
 
     }

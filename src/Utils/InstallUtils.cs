@@ -156,7 +156,7 @@ namespace WebCompanionInstaller.Utils
             // Opens the registry key for the .NET Framework entry.
             var ndpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP");
 
-            // Reteureen the framework's subkeys
+            // Retrieve the framework's subkeys
             var vNames = ndpKey.GetSubKeyNames();
             var strLastNetFramework = vNames[vNames.Length - 1].ToLower();
 
@@ -303,20 +303,20 @@ namespace WebCompanionInstaller.Utils
         internal static string RemoveUnInstallerNonAdmin()
         {
             string retValue = string.Empty;
-            using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(UninstallRegKeyPath, true))
+            using (Microsoft.Win32.RegistryKey currentUserKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(UninstallRegKeyPath, true))
             {
-                if (localMachineKey == null)
+                if (currentUserKey == null)
                 {
                     throw new System.Exception("Uninstall registry key not found.");
                 }
 
                 try
                 {
-                    var currentSubKey = localMachineKey.GetSubKeyNames();
+                    var currentSubKey = currentUserKey.GetSubKeyNames();
                     foreach (var subKeyName in currentSubKey)
                     {
                         var keyDeleted = false;
-                        using (Microsoft.Win32.RegistryKey subKey = localMachineKey.OpenSubKey(subKeyName))
+                        using (Microsoft.Win32.RegistryKey subKey = currentUserKey.OpenSubKey(subKeyName))
                         {
                             if (subKey != null)
                             {
@@ -333,7 +333,7 @@ namespace WebCompanionInstaller.Utils
                         // if the sub-key name has been verified to be our uninstall register, remove the entry. 
                         if (keyDeleted)
                         {
-                            localMachineKey.DeleteSubKey(subKeyName);
+                            currentUserKey.DeleteSubKey(subKeyName);
                         }
                     }
                 }
@@ -837,7 +837,7 @@ namespace WebCompanionInstaller.Utils
         /// </summary>
         public static string GetMachineId()
         {
-            var osguidPath = String.Format(@"SOFTWARE\Microsoft\Cryptography");
+            var osguidPath = @"SOFTWARE\Microsoft\Cryptography";
             string osguid = String.Empty;
             using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(osguidPath))
             {
@@ -878,9 +878,9 @@ namespace WebCompanionInstaller.Utils
             {
                 machineId = GetMachineId();
 
-                using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(keyPath))
+                using (Microsoft.Win32.RegistryKey currentUserKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(keyPath))
                 {
-                    localMachineKey.SetValue("MachineId", machineId);
+                    currentUserKey.SetValue("MachineId", machineId);
                 }
             }
             return machineId;
@@ -1105,21 +1105,21 @@ namespace WebCompanionInstaller.Utils
         /// Read the install guid from the statistics file, or create the file with the given or a new guid
         /// </summary>
         /// <returns></returns>
-        internal static string GenerateInstallIdGuid(string InstallId)
+        internal static string GenerateInstallIdGuid(string installId)
         {
             var strId = String.Empty;
 
             var installDir = GetOptionsFolder();
-            var strInstalIdGuid = String.Format(@"{0}/Statistics.txt", installDir);
-            if (File.Exists(strInstalIdGuid))
+            var statisticsFile = String.Format(@"{0}/Statistics.txt", installDir);
+            if (File.Exists(statisticsFile))
             {
-                var content = File.ReadAllText(strInstalIdGuid);
+                var content = File.ReadAllText(statisticsFile);
                 var strarray = content.Split('"');
                 foreach (var value in strarray)
                 {
                     try
                     {
-                        var t = new Guid(value);
+                        new Guid(value);
                         strId = value;
                     }
                     catch
@@ -1132,37 +1132,37 @@ namespace WebCompanionInstaller.Utils
             }
             else
             {
-                if (String.IsNullOrEmpty(InstallId))
+                if (String.IsNullOrEmpty(installId))
                 {
                     strId = Guid.NewGuid().ToString("D");
                 }
                 else
                 {
-                    strId = InstallId;
+                    strId = installId;
                 }
                 Directory.CreateDirectory(installDir);
                 SetAllowEveryone(installDir);
-                File.WriteAllText(strInstalIdGuid, String.Format("{{ \"install_id\" : \"{0}\"}}", strId));
+                File.WriteAllText(statisticsFile, String.Format("{{ \"install_id\" : \"{0}\"}}", strId));
             }
 
             return strId;
         }
 
-        internal static string GenerateInstallIdGuidNonAdmin(string InstallId)
+        internal static string GenerateInstallIdGuidNonAdmin(string installId)
         {
             var strId = String.Empty;
 
             var installDir = GetAppDataOptionsFolder();
-            var strInstalIdGuid = String.Format(@"{0}/Statistics.txt", installDir);
-            if (File.Exists(strInstalIdGuid))
+            var statisticsFile = String.Format(@"{0}/Statistics.txt", installDir);
+            if (File.Exists(statisticsFile))
             {
-                var content = File.ReadAllText(strInstalIdGuid);
+                var content = File.ReadAllText(statisticsFile);
                 var strarray = content.Split('"');
                 foreach (var value in strarray)
                 {
                     try
                     {
-                        var t = new Guid(value);
+                        new Guid(value);
                         strId = value;
                     }
                     catch
@@ -1175,17 +1175,17 @@ namespace WebCompanionInstaller.Utils
             }
             else
             {
-                if (String.IsNullOrEmpty(InstallId))
+                if (String.IsNullOrEmpty(installId))
                 {
                     strId = Guid.NewGuid().ToString("D");
                 }
                 else
                 {
-                    strId = InstallId;
+                    strId = installId;
                 }
                 Directory.CreateDirectory(installDir);
                 SetAllowEveryone(installDir);
-                File.WriteAllText(strInstalIdGuid, String.Format("{{ \"install_id\" : \"{0}\"}}", strId));
+                File.WriteAllText(statisticsFile, String.Format("{{ \"install_id\" : \"{0}\"}}", strId));
             }
 
             return strId;
@@ -1326,8 +1326,8 @@ namespace WebCompanionInstaller.Utils
 
         internal static string GetHmsInstallFolder()
         {
-            var appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            var hmsAppFolder = String.Format(@"{0}/{1}", appDataFolder, "AdAware");
+            var programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            var hmsAppFolder = String.Format(@"{0}/{1}", programFilesFolder, "AdAware");
 
             return hmsAppFolder;
         }
@@ -1399,8 +1399,8 @@ namespace WebCompanionInstaller.Utils
         }
         public static void CloseFirefox()
         {
-            var brwsrUtils = new BrowserUtils();
-            brwsrUtils.CloseBrowser();
+            var browserUtils = new BrowserUtils();
+            browserUtils.CloseBrowser();
         }
 
 
@@ -1665,13 +1665,13 @@ namespace WebCompanionInstaller.Utils
                 var productName = Product.Replace(" ", "");
                 try
                 {
-                    using (Microsoft.Win32.RegistryKey localMachineKey = Registry.ClassesRoot)
+                    using (Microsoft.Win32.RegistryKey classesRootKey = Registry.ClassesRoot)
                     {
-                        if (localMachineKey != null)
+                        if (classesRootKey != null)
                         {
                             try
                             {
-                                localMachineKey.DeleteSubKeyTree(productName);
+                                classesRootKey.DeleteSubKeyTree(productName);
                             }
                             catch (System.ArgumentException ex)
                             {
@@ -1750,7 +1750,7 @@ namespace WebCompanionInstaller.Utils
         {
             try
             {
-                bool isMachineVM = false;
+                bool isInstalled = false;
                 var regKeyPath = String.Format(@"SOFTWARE\{0}\{1}", Company, Product);
                 using (Microsoft.Win32.RegistryKey localMachineKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKeyPath))
                 {
@@ -1760,11 +1760,11 @@ namespace WebCompanionInstaller.Utils
                         if (installedValue != null)
                         {
                             int installed = (int)installedValue;
-                            isMachineVM = installed == 1;
+                            isInstalled = installed == 1;
                         }
                     }
                 }
-                CommunicationUtils.SendFlowReport("ReportInstallFlag", "reg_check :" + isMachineVM);
+                CommunicationUtils.SendFlowReport("ReportInstallFlag", "reg_check :" + isInstalled);
             }
             catch (System.Exception exp)
             {
@@ -1825,7 +1825,7 @@ namespace WebCompanionInstaller.Utils
 
         internal static bool CheckIfWebProtectionInstalled()
         {
-            var regKeyPath = String.Format(@"SOFTWARE\{0}\{1}\{2}", "Melraria", "Web Companion", "WebProtection");
+            var regKeyPath = String.Format(@"SOFTWARE\{0}\{1}\{2}", Company, Product, "WebProtection");
             var reg = Registry.LocalMachine.OpenSubKey(regKeyPath);
             var svc = ServiceController.GetServices().Any(s => s.ServiceName == "bddci" || s.ServiceName == "DCIService");
 

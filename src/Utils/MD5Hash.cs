@@ -12,24 +12,24 @@ namespace WebCompanionInstaller.Utils
         {
             // The copy keeps later changes to the caller's array out of NewData. A null data
             // argument throws.
-            byte[] _NewData = new byte[data.Length];
+            byte[] newData = new byte[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                _NewData[i] = data[i];
+                newData[i] = data[i];
             }
-            NewData = _NewData;
+            NewData = newData;
         }
 
         public MD5ChangingEventArgs(string data)
         {
-            byte[] _NewData = new byte[data.Length];
+            byte[] newData = new byte[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
                 // The cast keeps only the low byte of each UTF-16 character. For example, U+0141
                 // becomes 0x41, and the length equals the character count.
-                _NewData[i] = (byte)data[i];
+                newData[i] = (byte)data[i];
             }
-            NewData = _NewData;
+            NewData = newData;
         }
     }
     public class MD5ChangedEventArgs : EventArgs
@@ -40,26 +40,26 @@ namespace WebCompanionInstaller.Utils
         /// </summary>
         public readonly string Value;
 
-        public MD5ChangedEventArgs(byte[] data, string HashedValue)
+        public MD5ChangedEventArgs(byte[] data, string hashedValue)
         {
-            byte[] _NewData = new byte[data.Length];
+            byte[] newData = new byte[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                _NewData[i] = data[i];
+                newData[i] = data[i];
             }
-            NewData = _NewData;
-            Value = HashedValue;
+            NewData = newData;
+            Value = hashedValue;
         }
 
-        public MD5ChangedEventArgs(string data, string HashedValue)
+        public MD5ChangedEventArgs(string data, string hashedValue)
         {
-            byte[] _NewData = new byte[data.Length];
+            byte[] newData = new byte[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                _NewData[i] = (byte)data[i];
+                newData[i] = (byte)data[i];
             }
-            NewData = _NewData;
-            Value = HashedValue;
+            NewData = newData;
+            Value = hashedValue;
         }
     }
     /// <summary>
