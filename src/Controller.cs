@@ -33,7 +33,7 @@ namespace WebCompanionInstaller
             System.Diagnostics.Trace.WriteLine("AsUser=" + asUser);
 
             var cmdarg = new CmdLineArgs(args);
-            bool bAllUsers = cmdarg.CheckArg("preprod");
+            bool isPreprod = cmdarg.CheckArg("preprod");
             bool webProtection = cmdarg.CheckArg("webprotection");
 
             String sUserName = String.Empty;
@@ -149,14 +149,14 @@ namespace WebCompanionInstaller
             yield return new RunWebCompanion(System.IO.Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe"))
                   {
                       silent = true,
-                      preprod = bAllUsers,
+                      preprod = isPreprod,
                       update = true,
                       InitMessage = "Applying update for distributed components..."
                   };
 
             yield return new RunWebCompanion(System.IO.Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe"), "")
                   {
-                      preprod = bAllUsers,
+                      preprod = isPreprod,
                       AsUser = asUser,
                       afterupdate = true,
                       WaitForExit = false,
@@ -181,7 +181,7 @@ namespace WebCompanionInstaller
             System.Diagnostics.Trace.WriteLine("AsUser=" + asUser);
 
             var cmdarg = new CmdLineArgs(args);
-            bool bAllUsers = cmdarg.CheckArg("preprod");
+            bool isPreprod = cmdarg.CheckArg("preprod");
 
             String sUserName = String.Empty;
             if (cmdarg.CheckArg("username"))
@@ -208,7 +208,7 @@ namespace WebCompanionInstaller
             yield return new RunWebCompanion(System.IO.Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe"), "")
                   {
                       silent = true,
-                      preprod = bAllUsers,
+                      preprod = isPreprod,
                       componentupdate = true,
                       AsUser = asUser,
                       WaitForExit = false,
@@ -303,7 +303,7 @@ namespace WebCompanionInstaller
             bool silent = cmdarg.CheckArg("silent");
             bool chromeSearch = cmdarg.CheckArg("chromesearch");
             bool searchEnbl = cmdarg.CheckArg("searchenbl");
-            bool bAllUsers = cmdarg.CheckArg("preprod");
+            bool isPreprod = cmdarg.CheckArg("preprod");
             bool skipInstallWSC = cmdarg.CheckArg("skiphms");
 
             bool bRunBundle = cmdarg.CheckArg("runbundle");
@@ -383,7 +383,7 @@ namespace WebCompanionInstaller
             yield return new RunWebCompanion(System.IO.Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe"))
                   {
                       silent = silent,
-                      preprod = bAllUsers,
+                      preprod = isPreprod,
                       install = true,
                       geo = sGeo,
                       chromesearch = chromeSearch,
@@ -394,7 +394,7 @@ namespace WebCompanionInstaller
             yield return new RunWebCompanion(System.IO.Path.Combine(InstallUtils.GetWcRunFolder(), "WebCompanion.exe"))
                   {
                       silent = silent,
-                      preprod = bAllUsers,
+                      preprod = isPreprod,
                       afterinstall = true,
                       featureassistant = featureAssistant,
                       WaitForExit = false,
@@ -504,7 +504,7 @@ namespace WebCompanionInstaller
          System.Diagnostics.Trace.WriteLine( "AsUser=" + asUser );
 
          var cmdarg = new CmdLineArgs( args );
-         bool bAllUsers = cmdarg.CheckArg( "preprod" );
+         bool isPreprod = cmdarg.CheckArg( "preprod" );
 
          String sUserName = String.Empty;
          if ( cmdarg.CheckArg( "username" ) )
@@ -579,14 +579,14 @@ namespace WebCompanionInstaller
          yield return new RunWebCompanion( System.IO.Path.Combine( InstallUtils.GetWcRunFolder(), "WebCompanion.exe" ) )
          {
             silent = true,
-            preprod = bAllUsers,
+            preprod = isPreprod,
             update = true,
             InitMessage = "Applying update for distributed components..."
          };
 
          yield return new RunWebCompanion( System.IO.Path.Combine( InstallUtils.GetWcRunFolder(), "WebCompanion.exe" ), "" )
          {
-            preprod = bAllUsers,
+            preprod = isPreprod,
             AsUser = asUser,
             afterupdate = true,
             WaitForExit = false,

@@ -12,10 +12,7 @@ namespace WebCompanionInstaller
     {
         public void GetDropDownValues(string homepage, string search)
         {
-            string homepageStr = homepage;
-            string searchStr = search;
-
-            ServiceController.ReportUserSelection(homepageStr, searchStr);
+            ServiceController.ReportUserSelection(homepage, search);
         }
 
         public void ChangeScreen()
