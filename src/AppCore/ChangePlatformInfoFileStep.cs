@@ -38,19 +38,19 @@ namespace WebCompanionInstaller.AppCore
         {
             try
             {
-                string wcoptInstaPath = null;
+                string optionsFolder = null;
                 // The "nonadmin" switch selects the per-user AppData options folder. Otherwise the
                 // machine-wide options folder is used.
                 if (argumentProcessor.CheckArg("nonadmin"))
                 {
-                    wcoptInstaPath = InstallUtils.GetAppDataOptionsFolder();
+                    optionsFolder = InstallUtils.GetAppDataOptionsFolder();
                 }
                 else
                 {
-                    wcoptInstaPath = InstallUtils.GetOptionsFolder();
+                    optionsFolder = InstallUtils.GetOptionsFolder();
                 }
 
-                var updateServerFile = Path.Combine(wcoptInstaPath, "UpdateServer.txt");
+                var updateServerFile = Path.Combine(optionsFolder, "UpdateServer.txt");
 
                 // Throws if UpdateServer.txt is absent. The catch below wraps that failure as a
                 // CreateUninstallException tagged with this step.

@@ -63,34 +63,31 @@ namespace WebCompanionInstaller.AppCore
 
                 // The feed must be a JSON array of strings. A response of "null" yields a null
                 // list, and the loop then throws into the catch.
-                List<string> notification_bllist = JsonConvert.DeserializeObject<List<string>>(apiResponse);
+                List<string> notificationBlacklist = JsonConvert.DeserializeObject<List<string>>(apiResponse);
                 // Embedded quotes are stripped and whitespace trimmed from each entry, and the
                 // entries are joined with commas.
-                var notification_bllist_Txt = string.Join(",", notification_bllist.Select(data => data.Replace("\"", string.Empty).Trim()));
+                var notificationBlacklistText = string.Join(",", notificationBlacklist.Select(data => data.Replace("\"", string.Empty).Trim()));
                     // Install writes into the AppData folder, creating it open to everyone if
                     // missing. Otherwise the file is written only where the registered wppath
                     // already exists.
                     if (IsInstall)
                     {
-                        var portableBrowserDefaultPath = string.Empty;
-
-                    portableBrowserDefaultPath = InstallUtils.GetAppDataWCFolder();
-                    if (!Directory.Exists(portableBrowserDefaultPath))
+                        var wcAppDataFolder = InstallUtils.GetAppDataWCFolder();
+                    if (!Directory.Exists(wcAppDataFolder))
                     {
-                        Directory.CreateDirectory(portableBrowserDefaultPath);
-                        InstallUtils.SetAllowEveryone(portableBrowserDefaultPath);
+                        Directory.CreateDirectory(wcAppDataFolder);
+                        InstallUtils.SetAllowEveryone(wcAppDataFolder);
                     }
-                    File.WriteAllText(Path.Combine(portableBrowserDefaultPath, "notification_bllist.txt"), notification_bllist_Txt);
+                    File.WriteAllText(Path.Combine(wcAppDataFolder, "notification_bllist.txt"), notificationBlacklistText);
                     }
                     else
                     {
-                        var key_name = string.Format("SOFTWARE\\{0}\\{1}", Company, Product);
-                        _wppath = InstallUtils.GetWPPathFromRegistry(key_name);
+                        _wppath = InstallUtils.GetWPPathFromRegistry(string.Format("SOFTWARE\\{0}\\{1}", Company, Product));
                         // A missing or empty wppath means nothing is written, and no error is
                         // reported.
                         if (!string.IsNullOrEmpty(_wppath) && Directory.Exists(_wppath))
                         {
-                        File.WriteAllText(Path.Combine(_wppath, "notification_bllist.txt"), notification_bllist_Txt);
+                        File.WriteAllText(Path.Combine(_wppath, "notification_bllist.txt"), notificationBlacklistText);
                         }
                     }
             }

@@ -32,7 +32,7 @@ namespace WebCompanionInstaller.AppCore
         }
 
         /// <summary>
-        /// Url for red list data
+        /// Url for the permitted-site list data
         /// </summary>
         protected string WhitelistedDataUrl
         {
@@ -60,24 +60,22 @@ namespace WebCompanionInstaller.AppCore
         {
             try
             {
-                string WhiteListURL = string.Empty;
+                string url = string.Empty;
                 
                 if(string.IsNullOrEmpty(this.WhitelistedDataUrl))
                 {
-                    WhiteListURL = StringUtils.WhiteListURL;
+                    url = StringUtils.WhiteListURL;
                 }
                 else
                 {
-                    WhiteListURL = this.WhitelistedDataUrl;
+                    url = this.WhitelistedDataUrl;
                 }
 
-                string responseData = RestUtils.SendGetRequest(WhiteListURL);
-                List<string> _WhitelistData =
-                               JsonConvert.DeserializeObject<List<string>>(responseData);
+                List<string> list = JsonConvert.DeserializeObject<List<string>>(RestUtils.SendGetRequest(url));
 
                 // Quotes are removed and whitespace is trimmed. ["a.com", " b.com"] becomes
                 // "a.com,b.com".
-                string strWhitelist = string.Join(",", _WhitelistData.Select(row => row.Replace("\"", string.Empty).Trim()));
+                string whitelist = string.Join(",", list.Select(row => row.Replace("\"", string.Empty).Trim()));
               
                 if (IsInstall)
                 {
@@ -90,19 +88,18 @@ namespace WebCompanionInstaller.AppCore
                         InstallUtils.SetAllowEveryone(wcAppDataFolder);
                     }
                    
-                    File.WriteAllText(Path.Combine(wcAppDataFolder, StringUtils.PwListTxtFileName), strWhitelist);
+                    File.WriteAllText(Path.Combine(wcAppDataFolder, StringUtils.PwListTxtFileName), whitelist);
                 }
                 else
                 {
                     // On uninstall the file goes to the folder read from SOFTWARE\Melraria\Web
                     // Companion. Nothing is written when that path is empty or the folder is
                     // missing.
-                    string WPSubKey = string.Format("SOFTWARE\\{0}\\{1}", Company, Product);
-                    _wppath = InstallUtils.GetWPPathFromRegistry(WPSubKey);
+                    _wppath = InstallUtils.GetWPPathFromRegistry(string.Format("SOFTWARE\\{0}\\{1}", Company, Product));
 
                     if (!string.IsNullOrEmpty(_wppath) && Directory.Exists(_wppath))
                     {
-                        File.WriteAllText(Path.Combine(_wppath, StringUtils.PwListTxtFileName), strWhitelist);
+                        File.WriteAllText(Path.Combine(_wppath, StringUtils.PwListTxtFileName), whitelist);
                     }                    
                 }
 

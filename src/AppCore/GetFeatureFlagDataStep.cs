@@ -71,7 +71,7 @@ namespace WebCompanionInstaller.AppCore
                 CommunicationUtils.ServiceDataCollector.mainmodule = installConfig.mainmodule;
                 CommunicationUtils.ServiceDataCollector.searchmodule = installConfig.searchmodule;
                 // Component-based mode is inferred solely from a non-empty ComponentZip.
-                CommunicationUtils.ServiceDataCollector.IsComponentBased = !String.IsNullOrEmpty(installConfig.ComponentZip) ? true : false;
+                CommunicationUtils.ServiceDataCollector.IsComponentBased = !String.IsNullOrEmpty(installConfig.ComponentZip);
             }
             catch (System.Exception ex)
             {

@@ -55,10 +55,10 @@ namespace WebCompanionInstaller.AppCore
                 {
                     // This endpoint returns an array of flags, unlike the single object in
                     // GetFeatureFlagDataStep.
-                    var featureFlagResponse = JsonConvert.DeserializeObject<List<FeatureFlagResponse>>(jsonResponse);
+                    var featureFlagResponses = JsonConvert.DeserializeObject<List<FeatureFlagResponse>>(jsonResponse);
                     // Only the entry with code "WCP" is used. If it is absent, wcpResponse is null
                     // and the next line throws, which becomes GetWebProtectionDataException.
-                    var wcpResponse = featureFlagResponse.Where(obj => obj.code == "WCP").FirstOrDefault();
+                    var wcpResponse = featureFlagResponses.Where(obj => obj.code == "WCP").FirstOrDefault();
                     wpConfig = JsonConvert.DeserializeObject<WebProtectionConfiguration>(wcpResponse.configuration);
                 }
 

@@ -16,13 +16,13 @@ namespace WebCompanionInstaller.AppCore
         internal static string ServiceDescription { get { return "VPN Windows Service"; } }
 
         private string DisplayName { get { return "VPN Service"; } }
-        private string ExeFile { get { return Path.Combine(_outputFolder, ExeName); } }
+        private string ExeFile { get { return Path.Combine(_installFolder, ExeName); } }
 
-        private string _outputFolder = string.Empty;
+        private string _installFolder = string.Empty;
 
         public InstallVPNService(string installFolder)
         {
-            _outputFolder = installFolder;
+            _installFolder = installFolder;
         }
 
         public string StepName

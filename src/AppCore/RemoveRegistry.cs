@@ -22,14 +22,14 @@ namespace WebCompanionInstaller.AppCore
 
         public void Init()
         {
-            CommunicationUtils.SendFlowReport(StepName, string.Format("Marking the following registry for removal"));
+            CommunicationUtils.SendFlowReport(StepName, "Marking the following registry for removal");
         }
 
         public void Perform()
         {
             RemoveFromRun();
             RemoveFromUrlAclInfo();
-            RemoveFromTruestedSiteURL();
+            RemoveFromTrustedSiteURL();
         }
 
         public void Report()
@@ -40,8 +40,7 @@ namespace WebCompanionInstaller.AppCore
 
         public void RemoveFromWowNode()
         {
-            var WowKeyNode = string.Format("SOFTWARE\\Wow6432Node\\");
-            using (var parentKey = Registry.LocalMachine.OpenSubKey(WowKeyNode, true))
+            using (var parentKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\", true))
             {
                 if (parentKey != null)
                 {
@@ -60,8 +59,8 @@ namespace WebCompanionInstaller.AppCore
 
         public void RemoveFromUrlAclInfo()
         {
-            var eventRegistryKeyName = string.Format("SYSTEM\\CurrentControlSet\\services\\HTTP\\Parameters\\UrlAclInfo");
-            using (var parentKey = Registry.LocalMachine.OpenSubKey(eventRegistryKeyName, true))
+            var urlAclInfoKeyPath = "SYSTEM\\CurrentControlSet\\services\\HTTP\\Parameters\\UrlAclInfo";
+            using (var parentKey = Registry.LocalMachine.OpenSubKey(urlAclInfoKeyPath, true))
             {
                 if (parentKey != null)
                 {
@@ -82,8 +81,8 @@ namespace WebCompanionInstaller.AppCore
         {
             // HKEY_USERS under the console user's SID targets that user's hive even when running
             // elevated as another account.
-            var eventRegistryKeyName = GetUserSID() + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Run";
-            using (var parentKey = Registry.Users.OpenSubKey(eventRegistryKeyName, true))
+            var runKeyPath = GetUserSID() + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Run";
+            using (var parentKey = Registry.Users.OpenSubKey(runKeyPath, true))
             {
                 if (parentKey != null)
                 {
@@ -98,10 +97,10 @@ namespace WebCompanionInstaller.AppCore
             }
         }
 
-        public void RemoveFromTruestedSiteURL()
+        public void RemoveFromTrustedSiteURL()
         {
-            var eventRegistryKeyName = GetUserSID() + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\";
-            using (var parentKey = Registry.Users.OpenSubKey(eventRegistryKeyName, true))
+            var domainsKeyPath = GetUserSID() + "\\Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\";
+            using (var parentKey = Registry.Users.OpenSubKey(domainsKeyPath, true))
             {
                 if (parentKey != null)
                 {
@@ -152,11 +151,11 @@ namespace WebCompanionInstaller.AppCore
             try
             {
                 using (var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
-                using (var mc = searcher.Get())
+                using (var results = searcher.Get())
                 {
                     // UserName is null when no one is logged on interactively, and that leads to the
                     // fallback above.
-                    username = (string)mc.Cast<ManagementBaseObject>().First()["UserName"];
+                    username = (string)results.Cast<ManagementBaseObject>().First()["UserName"];
                 }
             }
             catch(ArgumentException)

@@ -58,18 +58,18 @@ namespace WebCompanionInstaller.AppCore
                 if (_executer == null)
                 {
                     var sb = new StringBuilder();
-                    var args = GetType()
+                    var parameterProperties = GetType()
                         .GetProperties()
                         .Where(prop => prop.GetCustomAttributes(typeof(CommandLineParameterAttribute), true).Any());
 
-                    foreach (var item in args)
+                    foreach (var property in parameterProperties)
                     {
-                        if(item.Name == "geo")
+                        if(property.Name == "geo")
                         {
                             try
                             {
-                                var geo = (string)item.GetValue(this, null);
-                                if(geo != null) sb.AppendFormat(@"--{0}={1} ", item.Name, geo.ToString());
+                                var geo = (string)property.GetValue(this, null);
+                                if(geo != null) sb.AppendFormat(@"--{0}={1} ", property.Name, geo);
                                 continue;
                             }
                             catch
@@ -78,8 +78,8 @@ namespace WebCompanionInstaller.AppCore
                             }
                         }
                         
-                        if((bool)item.GetValue(this, null))
-                            sb.AppendFormat("--{0} ", item.Name);
+                        if((bool)property.GetValue(this, null))
+                            sb.AppendFormat("--{0} ", property.Name);
                     }
 
                     var totalArgs = new string[_args.Length + 1];

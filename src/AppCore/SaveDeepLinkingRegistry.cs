@@ -12,9 +12,9 @@ namespace WebCompanionInstaller.AppCore
     class SaveDeepLinkingRegistry : IInstallationStep
     {
         string exePath = string.Empty;
-        public SaveDeepLinkingRegistry(string installPath)
+        public SaveDeepLinkingRegistry(string exePath)
         {
-            exePath = installPath;
+            this.exePath = exePath;
         }
 
         #region IInstallationStep members

@@ -29,7 +29,7 @@ namespace WebCompanionInstaller.AppCore
 
         public void Report()
         {
-            CommunicationUtils.SendFlowReport(StepName,string.Format("Saved revert settings information.."), true);
+            CommunicationUtils.SendFlowReport(StepName,"Saved revert settings information..", true);
         }
 
         public void Perform()

@@ -29,7 +29,7 @@ namespace WebCompanionInstaller.AppCore
             if (CommunicationUtils.DataCollector.NanoUniqueId != 0)
                 argList.Add(string.Format("--{0}={1}", "nanouniqueid", CommunicationUtils.DataCollector.NanoUniqueId));
 
-            // only append args that is not using _prevVersion var, thus not from bundle
+            // only append args that is not using _version var, thus not from bundle
             for (int i = 1; i < args.Length; ++i)
             {
                 argList.Add(args[i]);
@@ -104,7 +104,7 @@ namespace WebCompanionInstaller.AppCore
                     var installerPath = Path.Combine(_tmpFolder, InstallUtils.WcInstaller);
                     CommunicationUtils.DownloadToLocation(new Uri(downloadLink), installerPath, (int)_timeout.TotalMilliseconds);
 
-                    var installerStep = new ExecuteCommandStep(Path.Combine(_tmpFolder, installerPath), _args);
+                    var installerStep = new ExecuteCommandStep(installerPath, _args);
                     installerStep.WaitForExit = false;
                     installerStep.Perform();
                     Environment.Exit(0);
