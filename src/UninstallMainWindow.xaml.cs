@@ -49,7 +49,7 @@ namespace WebCompanionInstaller
             
             ViewModel = new UI.UninstallMainWindowViewModel();
             ConfigureUI();
-            SubscibeToSubViewEvents();
+            SubscribeToSubViewEvents();
             UserInterfaceCustomScale(getScalingFactor());
          
         }
@@ -87,15 +87,15 @@ namespace WebCompanionInstaller
             System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
             IntPtr desktop = g.GetHdc();
 
-            int LogicalScreenWidth = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
-            int LogicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            int LogPixelsX = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
+            int LogPixelsY = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
             g.ReleaseHdc(desktop);
             g.Dispose();
-            if(LogicalScreenHeight >= 144)
+            if(LogPixelsY >= 144)
             {
                 return 0.75;
             }
-            else if(LogicalScreenHeight >= 120)
+            else if(LogPixelsY >= 120)
             {
                 return 0.9;
             }
@@ -109,7 +109,7 @@ namespace WebCompanionInstaller
         {
        }
 
-        private void SubscibeToSubViewEvents()
+        private void SubscribeToSubViewEvents()
         {
         }
 
@@ -157,14 +157,14 @@ namespace WebCompanionInstaller
         /// Runs on a worker thread. The cancel callback copies CancellationPending into e.Cancel,
         /// so worker_RunWorkerCompleted sees Cancelled only after the controller has polled it.
         /// </summary>
-        private void bw_DoWork(object sender, DoWorkEventArgs e)
+        private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
 
             // The "nonadmin" argument selects the per-user uninstall path; both paths receive the
             // full original command line.
-            var _args = new CmdLineArgs(Environment.GetCommandLineArgs());
+            var args = new CmdLineArgs(Environment.GetCommandLineArgs());
 
-            if (_args.CheckArg("nonadmin"))
+            if (args.CheckArg("nonadmin"))
             {
                 _OperationResult = NonAdminController.RunUninstall(() =>
                 {
@@ -238,7 +238,7 @@ namespace WebCompanionInstaller
             CommunicationUtils.ReportProgress += CommunicationUtils_ReportProgress;
 
             worker.WorkerReportsProgress = true;
-            worker.DoWork += new DoWorkEventHandler(bw_DoWork);
+            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.ProgressChanged += new ProgressChangedEventHandler(progressReport);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
 

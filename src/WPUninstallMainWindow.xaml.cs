@@ -24,7 +24,7 @@ using System.Drawing;
 namespace WebCompanionInstaller
 {    
     /// <summary>
-    /// Interaction logic for UninstallerMainWindow.xaml
+    /// Interaction logic for WPUninstallMainWindow.xaml
     /// </summary>
     public partial class WPUninstallMainWindow
     {
@@ -57,7 +57,7 @@ namespace WebCompanionInstaller
         public WPUninstallMainWindow()
         {
             InitializeComponent();
-            SubscibeToSubViewEvents();
+            SubscribeToSubViewEvents();
             ViewModel = new WPUninstallMainWindowViewModel();
 
         }
@@ -65,7 +65,7 @@ namespace WebCompanionInstaller
 
         #region Subscription
 
-        private void SubscibeToSubViewEvents()
+        private void SubscribeToSubViewEvents()
         {
             DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;            
             DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
@@ -157,20 +157,20 @@ namespace WebCompanionInstaller
                 DragMove();
         }
 
-        #region Latch
+        #region Buttons
 
         private void ContinueUninstall_Click(object sender, RoutedEventArgs e)
         {
-            ReportDataCollector sender_temp = CommunicationUtils.DataCollector;
+            ReportDataCollector dataCollector = CommunicationUtils.DataCollector;
             UIClickRequestModel eventData = new UIClickRequestModel
             {
-                CampaignID = sender_temp.Campaign,
-                InstallId = sender_temp.InstallId,
-                MachineId = sender_temp.MachineId,
-                Version = sender_temp.Version,
-                ProductVersion = sender_temp.Version,
-                PartnerID = sender_temp.Partner,
-                PartnerId = sender_temp.Partner,
+                CampaignID = dataCollector.Campaign,
+                InstallId = dataCollector.InstallId,
+                MachineId = dataCollector.MachineId,
+                Version = dataCollector.Version,
+                ProductVersion = dataCollector.Version,
+                PartnerID = dataCollector.Partner,
+                PartnerId = dataCollector.Partner,
                 OsBit = InstallUtils.GetOsBit(),
                 OsVersion = InstallUtils.GetOSVersion(),
                 Button = "Continue",
@@ -185,16 +185,16 @@ namespace WebCompanionInstaller
 
         private void Cancel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            ReportDataCollector sender_temp = CommunicationUtils.DataCollector;
+            ReportDataCollector dataCollector = CommunicationUtils.DataCollector;
             UIClickRequestModel eventData = new UIClickRequestModel
             {
-                CampaignID = sender_temp.Campaign,
-                InstallId = sender_temp.InstallId,
-                MachineId = sender_temp.MachineId,
-                Version = sender_temp.Version,
-                ProductVersion = sender_temp.Version,
-                PartnerID = sender_temp.Partner,
-                PartnerId = sender_temp.Partner,
+                CampaignID = dataCollector.Campaign,
+                InstallId = dataCollector.InstallId,
+                MachineId = dataCollector.MachineId,
+                Version = dataCollector.Version,
+                ProductVersion = dataCollector.Version,
+                PartnerID = dataCollector.Partner,
+                PartnerId = dataCollector.Partner,
                 OsBit = InstallUtils.GetOsBit(),
                 OsVersion = InstallUtils.GetOSVersion(),
                 Button = "Cancel",
@@ -228,7 +228,7 @@ namespace WebCompanionInstaller
             CommunicationUtils.ReportProgress += CommunicationUtils_ReportProgress;
 
             worker.WorkerReportsProgress = true;
-            worker.DoWork += bw_DoWork;
+            worker.DoWork += worker_DoWork;
             worker.ProgressChanged += progressReport;
             worker.RunWorkerCompleted += worker_RunWorkerCompleted;
 
@@ -258,7 +258,7 @@ namespace WebCompanionInstaller
         int _TotalSteps;
         int _CurrentStep;
 
-        private void bw_DoWork(object sender, DoWorkEventArgs e)
+        private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             var args = new CmdLineArgs(Environment.GetCommandLineArgs());
             if (args.CheckArg("nonadmin"))
@@ -292,7 +292,7 @@ namespace WebCompanionInstaller
             // BackgroundWorker raises ProgressChanged on the UI thread, so the controls can be set
             // here.
             ProgressBar1.Value = e.ProgressPercentage;
-            ViewModel.UninstallMessage = string.Format("{0}", (string)e.UserState);
+            ViewModel.UninstallMessage = string.Format("{0}", e.UserState);
         }
 
         #endregion  
@@ -308,7 +308,7 @@ namespace WebCompanionInstaller
         {
             // TransformToDevice holds the DPI ratio. At 144 DPI M11 is 1.5, so the grid is scaled
             // by about 0.667 to keep device-pixel sizes.
-            Matrix m = PresentationSource.FromVisual((Visual)(UninstallGrid)).CompositionTarget.TransformToDevice;
+            Matrix m = PresentationSource.FromVisual(UninstallGrid).CompositionTarget.TransformToDevice;
             var scaling = new ScaleTransform(1 / m.M11, 1 / m.M22);
             // Freezing makes the transform read-only. Freeze throws when CanFreeze is false.
             if (scaling.CanFreeze)

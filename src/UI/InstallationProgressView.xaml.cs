@@ -56,15 +56,15 @@ namespace WebCompanionInstaller.UI
         /// The options arrive as strings and are parsed with int.Parse on the worker thread, so a
         /// non-numeric value throws inside DoWork rather than here.
         /// </summary>
-        public InstallationProgressView(string hpoption, string seoption)
+        public InstallationProgressView(string homepageOption, string searchOption)
         {
             // Set our parameter members
-            HomepageOption = hpoption;
-            SearchOption = seoption;
+            HomepageOption = homepageOption;
+            SearchOption = searchOption;
 
             // Initialize our UI
             InitializeComponent();
-            SubscibeToSubViewEvents();
+            SubscribeToSubViewEvents();
 
             this.ViewModel = new InstallerProgressViewModel();
 
@@ -78,10 +78,10 @@ namespace WebCompanionInstaller.UI
         {
             InitializeComponent();
             Loaded += InstallationProgressView_Loaded;
-            SubscibeToSubViewEvents();
+            SubscribeToSubViewEvents();
         }
 
-        private void SubscibeToSubViewEvents()
+        private void SubscribeToSubViewEvents()
         {
             DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;
             DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
@@ -105,11 +105,11 @@ namespace WebCompanionInstaller.UI
         /// </summary>
         private void YesButton_OnClick(object sender, RoutedEventArgs e)
         {
-            // Run the appropriate "else" action
-            IInstallationStep nextActionStep = _cancelReport[(int)CommunicationUtils.CurrentScenario];
-            if (nextActionStep != null)
+            // Send the scenario's cancel report
+            IInstallationStep cancelReportStep = _cancelReport[(int)CommunicationUtils.CurrentScenario];
+            if (cancelReportStep != null)
             {
-                InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(nextActionStep.Perform));
+                InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(cancelReportStep.Perform));
             }
 
             // CancelAsync only raises CancellationPending; the controller sees it through the
@@ -148,13 +148,13 @@ namespace WebCompanionInstaller.UI
             CommunicationUtils.ReportProgress += new CommunicationUtils.ProgressHandler(CommunicationUtils_ReportProgress);
 
             worker.WorkerReportsProgress = true;
-            worker.DoWork += new DoWorkEventHandler(bw_DoWork);
+            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.ProgressChanged += new ProgressChangedEventHandler(this.progressReport);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
             worker.RunWorkerAsync();
         }
 
-        private void bw_DoWork(object sender, DoWorkEventArgs e)
+        private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
 
             // Parse the command-line arguments
@@ -212,10 +212,10 @@ namespace WebCompanionInstaller.UI
                     }
                 }
 
-                IInstallationStep nextActionStep = _cancelReport[currentScenario];
-                if (nextActionStep != null)
+                IInstallationStep cancelReportStep = _cancelReport[currentScenario];
+                if (cancelReportStep != null)
                 {
-                    InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(nextActionStep.Perform));
+                    InstallUtils.SafeCall(new InstallUtils.SafeCallFunction(cancelReportStep.Perform));
                 }
 
                 e.Cancel = true;
@@ -247,8 +247,8 @@ namespace WebCompanionInstaller.UI
 
         private void progressReport(object sender, ProgressChangedEventArgs e)
         {
-            this.ProgressBar1.Value = (double)e.ProgressPercentage;
-            this.ViewModel.ProgressMessage = string.Format("{0}", (string)e.UserState);
+            this.ProgressBar1.Value = e.ProgressPercentage;
+            this.ViewModel.ProgressMessage = string.Format("{0}", e.UserState);
         }
 
         /// <summary>

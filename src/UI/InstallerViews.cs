@@ -151,11 +151,11 @@ namespace WebCompanionInstaller.UI
         /// The options are used only on the first call; later calls return the first view with its
         /// original options.
         /// </summary>
-        public static UserControl InstallProgressView(string HomepageOption, string SearchOption)
+        public static UserControl InstallProgressView(string homepageOption, string searchOption)
         {
             if (installationprogressview == null)
             {
-                installationprogressview = new InstallationProgressView(HomepageOption, SearchOption);
+                installationprogressview = new InstallationProgressView(homepageOption, searchOption);
             }
 
             return installationprogressview;

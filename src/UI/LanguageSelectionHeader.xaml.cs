@@ -27,8 +27,7 @@ namespace WebCompanionInstaller.UI
         {
             InitializeComponent();
             LanguageCombo.ItemsSource = Utils.LanguagesUtil.Languages;
-            var uiCulture = System.Globalization.CultureInfo.CurrentUICulture.Name;
-            ViewModel = new LanguageSelectionHeaderViewModel(uiCulture);
+            ViewModel = new LanguageSelectionHeaderViewModel(System.Globalization.CultureInfo.CurrentUICulture.Name);
         }
 
 

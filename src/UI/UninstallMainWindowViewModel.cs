@@ -128,9 +128,9 @@ namespace WebCompanionInstaller.UI
                     // A missing "partner" or "campaign" key throws KeyNotFoundException; if
                     // partner exists but campaign does not, partnerID stays set while campaignID
                     // stays empty.
-                    var jsJson = serializer.Deserialize<Dictionary<string, string>>(json);
-                    partnerID = jsJson["partner"].ToString();
-                    campaignID = jsJson["campaign"].ToString();
+                    var items = serializer.Deserialize<Dictionary<string, string>>(json);
+                    partnerID = items["partner"].ToString();
+                    campaignID = items["campaign"].ToString();
                 }
             }
             catch (System.Exception e)
@@ -159,9 +159,9 @@ namespace WebCompanionInstaller.UI
                 {
                     string json = File.ReadAllText(jsonInfoFile);
                     var serializer = new JavaScriptSerializer();
-                    var jsJson = serializer.Deserialize<Dictionary<string, string>>(json);
+                    var items = serializer.Deserialize<Dictionary<string, string>>(json);
                     // A missing "version" key throws and is traced, leaving versionType empty.
-                    versionType = jsJson["version"].ToString();
+                    versionType = items["version"].ToString();
                 }
             }
             catch (System.Exception e)

@@ -76,30 +76,29 @@ namespace WebCompanionInstaller.UI
         {
             try
             {
-                string RegistryKeyPath = string.Format(@"SOFTWARE\Melraria\Web Companion");
-                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(RegistryKeyPath))
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Melraria\Web Companion"))
                 {
                     if (registryKey != null)
                     {
-                        object value = registryKey.GetValue("RevertHP");
-                        if (value != null)
+                        object revertHp = registryKey.GetValue("RevertHP");
+                        if (revertHp != null)
                         {
                             // This writes the field, not the property, so no PropertyChanged is
                             // raised. The cast needs a DWORD value; any other type throws into the
                             // catch and also skips reading RevertSE. Any nonzero value means true.
-                            this.hpbox = Convert.ToBoolean((int)value);
+                            this.hpbox = Convert.ToBoolean((int)revertHp);
                         }
-                        object value1 = registryKey.GetValue("RevertSE");
-                        if (value1 != null)
+                        object revertSe = registryKey.GetValue("RevertSE");
+                        if (revertSe != null)
                         {
-                            this.sebox = Convert.ToBoolean((int)value1);
+                            this.sebox = Convert.ToBoolean((int)revertSe);
                         }
                     }
                 }
             }
-            catch (System.Exception e1)
+            catch (System.Exception e)
             {
-                Trace.WriteLine("Error while reading settings from registry " + e1.Message);
+                Trace.WriteLine("Error while reading settings from registry " + e.Message);
             }
         }
 
@@ -109,10 +108,10 @@ namespace WebCompanionInstaller.UI
             {
                 //Read campaign and partner values from partner.txt, to sow specific uninstall.
                 string OptionsFolder = InstallUtils.GetOptionsFolder();
-                string tempFile = Path.Combine(OptionsFolder, "Partner.txt");
-                if (File.Exists(tempFile))
+                string partnerFile = Path.Combine(OptionsFolder, "Partner.txt");
+                if (File.Exists(partnerFile))
                 {
-                    string jsonString = System.IO.File.ReadAllText(tempFile);
+                    string jsonString = System.IO.File.ReadAllText(partnerFile);
 
                     // Partner.txt must hold a flat JSON object with string values, for example
                     // {"partner":"p1","campaign":"c1"}.
@@ -153,10 +152,10 @@ namespace WebCompanionInstaller.UI
             try
             {
                 string optionsFolder = InstallUtils.GetOptionsFolder();
-                string tempFile = Path.Combine(optionsFolder, "uninstallInfo.txt");
-                if (File.Exists(tempFile))
+                string uninstallInfoFile = Path.Combine(optionsFolder, "uninstallInfo.txt");
+                if (File.Exists(uninstallInfoFile))
                 {
-                    string jsonstring = System.IO.File.ReadAllText(tempFile);
+                    string jsonstring = System.IO.File.ReadAllText(uninstallInfoFile);
 
                     var serializer = new JavaScriptSerializer();
                     var items = serializer.Deserialize<Dictionary<string, string>>(jsonstring);
